@@ -6,17 +6,11 @@ using Xamarin.Forms.GoogleMaps;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using alignments;
-using color;
-using DataTrans.Georef;
 using Plugin.Geolocator;
 using Plugin.Settings;
-using time;
-using workspace.dataTypes;
+using static AlignmentViewer.workspace.dataTypes;
 using System.IO;
-using alignmentWS;
-using helper;
-using workspace;
-using belmetoFileRead;
+using nrgFileRead;
 
 namespace AlignmentViewer
 {
@@ -508,7 +502,7 @@ namespace AlignmentViewer
 					Polyline GMline = null;
 					GMline = new Polyline ();
 
-					foreach (belmetoVector3 coord in alignmentWorkspace.Alignments.coords) {
+					foreach (nrgVector3 coord in alignmentWorkspace.Alignments.coords) {
 						//Parse to lat/lon
 						KeyValuePair<double,double> results= alignmentWorkspace.helper.LatLongAltFromENL (coord.X, coord.Y, 0,0,0,0, alignmentWorkspace.transformation);
 						GMline.Positions.Add(new Position (results.Key,results.Value));

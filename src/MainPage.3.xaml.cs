@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using workspace;
-using workspace.dataTypes;
-using workspace.dataSets;
-using workspace.engine;
+using static AlignmentViewer.workspace.dataTypes;
 using Plugin.Settings;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
@@ -16,6 +13,7 @@ using Xamarin.Forms.GoogleMaps;
 using SkiaSharp.Views.Forms;
 using SkiaSharp;
 using System.IO;
+using Position = Xamarin.Forms.GoogleMaps.Position;
 
 
 namespace AlignmentViewer
@@ -121,110 +119,6 @@ namespace AlignmentViewer
                 labelCurPins.Text = "None Found";
             }
         }
-
-        private async void setupLines(List<string> files, bool linesExist)
-        {
-            List<nrgAlignment> alignments = new List<nrgAlignment>();
-
-            // Only the "IRELAND IDL" and "LANDXML" formats are loaded, compared without regard to
-            // case. Any other format leaves the list empty and falls through to the "None Found"
-            // branch.
-            switch (alignmentWorkspace.currentFormat.ToUpper())
-            {
-                case "IRELAND IDL" :
-                    // The parse runs on a worker thread to keep the UI responsive, and the await
-                    // brings control back before any controls are touched.
-                    alignments = await Task.Run(() => alignmentWorkspace.Alignments.loadIDL(files));
-                    break;
-                case "LANDXML" :
-                    alignments = await Task.Run(() => alignmentWorkspace.Alignments.loadLandXML(files));
-                    break;
-            }
-
-            if (alignments.Count > 0)
-            {
-                if (linesExist)
-                {
-                    if (alignmentWorkspace.currentAlignment != "None Selected" && alignmentWorkspace.currentAlignment != "None Found" && alignmentWorkspace.currentAlignment != null)
-                    {
-                        bool alignmentExists = false;
-                        foreach (nrgAlignment alignment in alignments)
-                        {
-                            // Compares only the part of the saved alignment name after the last
-                            // '#' and before the first '.'. Example: "proj#road.xml" compares
-                            // "road" against each loaded FileName.
-                            if (alignmentWorkspace.currentAlignment.Split('.')[0].Split('#')[alignmentWorkspace.currentAlignment.Split('.')[0].Split('#').Length - 1] == alignment.FileName)
-                            {
-                                alignmentExists = true;
-                            }
-                        }
-
-                        // If the saved alignment is not among the newly loaded files, the saved
-                        // setting is reset so a stale name is not reused on the next start.
-                        if (alignmentExists == false)
-                        {
-                            CrossSettings.Current.AddOrUpdateValue("currentAlignment", "None Selected");
-                            alignmentWorkspace.currentAlignment = "None Selected";
-                        }
-                    }
-                }
-
-
-                foreach (View child in DistancePlotEntry.Children)
-                {
-                    if (child is IntegerPlot)
-                    {
-                        await ((IntegerPlot)child).addMenuButton(alignments);
-                    }
-                }
-
-
-                alignmentWorkspace.alignments = alignments;
-                // The first loaded alignment always becomes the active horizontal and vertical
-                // set, whatever the selection check above decided.
-                alignmentWorkspace.Alignments.horizontal = alignments[0].alignment.getBaseHorizontal();
-                alignmentWorkspace.Alignments.vertical = alignments[0].vertical;
-                alignmentWorkspace.currentAlignment = alignments[0].FileName;
-
-                
-                if (alignmentWorkspace.scrollMap && mapObject.VisibleRegion != null)
-                {
-                    // The alignment's first latitude and longitude are stored as strings and
-                    // parsed here. double.Parse throws on text it cannot read, and since this is
-                    // an async void method the exception is not passed back to the caller.
-                    Position zoomToPos = new Position(double.Parse(alignments[0].locationLat[0]), double.Parse(alignments[0].locationLong[0]));
-                    
-                    mapObject.MoveToRegion(MapSpan.FromCenterAndRadius(zoomToPos, Distance.FromMeters(200)));
-                }
-                else if (mapObject.VisibleRegion != null)
-                {
-                    mapObject.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(alignmentWorkspace.devicePosition, 15);
-                }
-            }
-            else
-            {
-                // With no alignments, empty sets are put in place so that later chainage lookups
-                // always have a horizontal set to call.
-                alignmentWorkspace.Alignments.horizontal = new nrgAlignmentSet("");
-                alignmentWorkspace.Alignments.vertical = new nrgLongSection();
-                alignmentWorkspace.alignments = new List<nrgAlignment>();
-                alignmentWorkspace.currentAlignment = "None Found";
-                CrossSettings.Current.AddOrUpdateValue("currentAlignment", "None Found");
-                labelCurAlignment.Text = "None Found";
-
-                // This still runs with the empty list so each plot can refresh its menu to match
-                // "no alignments".
-                foreach (View child in DistancePlotEntry.Children)
-                {
-                    if (child is IntegerPlot)
-                    {
-                        await ((IntegerPlot)child).addMenuButton(alignments);
-                    }
-                }
-
-            }
-        }
-
 
         private void setupTransformation(bool transformationExists)
         {

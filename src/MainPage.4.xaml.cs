@@ -9,8 +9,7 @@ using Xamarin.Forms.Xaml;
 
 using Xamarin.Forms.GoogleMaps;
 
-using workspace;
-using workspace.dataTypes;
+using static AlignmentViewer.workspace.dataTypes;
 using nrgFileRead;
 
 using SkiaSharp.Views.Forms;
@@ -21,6 +20,7 @@ using Plugin.Geolocator.Abstractions;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using System.Runtime.Versioning;
+using Position = Xamarin.Forms.GoogleMaps.Position;
 
 namespace AlignmentViewer
 {
@@ -207,17 +207,17 @@ namespace AlignmentViewer
             alignmentWorkspace.currentLines = Plugin.Settings.CrossSettings.Current.GetValueOrDefault("currentLines", "None Found");
             if (alignmentWorkspace.currentLines == "None Found")
             {
-                setupLines(fileList, false);
+                loadLines(fileList, false);
                 setupLinesList(fileList);
             }
             else
             {
-                try { setupLines(fileList, true); }
+                try { loadLines(fileList, true); }
                 catch {
                     DisplayAlert("Error", "Failed to load line files", "Ok");
                     alignmentWorkspace.currentLines = "None Found";
                     Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("currentLines", "None Found"); }
-                setupLines(fileList, true);
+                loadLines(fileList, true);
                 setupLinesList(fileList);
             }
             string mapLineString = Plugin.Settings.CrossSettings.Current.GetValueOrDefault("mapLineString", "none");

@@ -12,10 +12,11 @@ using SkiaSharp;
 using SkiaSharp.Views.Forms;
 
 using static Plugin.Settings.CrossSettings;
-using workspace.dataTypes;
+using static AlignmentViewer.workspace.dataTypes;
 
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
+using Position = Xamarin.Forms.GoogleMaps.Position;
 
 namespace AlignmentViewer
 {

@@ -1,4 +1,3 @@
-using alignmentViewerSystem;
 using Plugin.Geolocator;
 using Plugin.Settings;
 using SkiaSharp;
@@ -11,8 +10,8 @@ using System.Xml.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
-using static workspace.dataTypes;
-using Line = workspace.dataTypes.Line;
+using static AlignmentViewer.workspace.dataTypes;
+using Line = AlignmentViewer.workspace.dataTypes.Line;
 using Position = Xamarin.Forms.GoogleMaps.Position;
 
 namespace AlignmentViewer

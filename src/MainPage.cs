@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Forms.GoogleMaps;
 using Plugin.Settings;
 using nrgFileRead;
-using workspace;
+using static AlignmentViewer.workspace;
 using System.Xml.Linq;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
@@ -424,10 +424,10 @@ namespace AlignmentViewer
                                 }
                                 if (placemark.Elements(kml + "styleUrl").Any())
                                 {
-                                    // The first two characters of the styleUrl are dropped before
-                                    // matching against Style ids. A styleUrl shorter than two
-                                    // characters throws, and the whole placemark is skipped.
-                                    string styleId = placemark.Element(kml + "styleUrl").Value.Substring(2);
+                                    // The leading '#' of the styleUrl is dropped before matching
+                                    // against Style ids. An empty styleUrl throws, and the whole
+                                    // placemark is skipped.
+                                    string styleId = placemark.Element(kml + "styleUrl").Value.Substring(1);
                                     for (int i = 0; i < styles.Count; i++)
                                     {
                                         // The loop does not stop at a match, so the last style
@@ -452,6 +452,23 @@ namespace AlignmentViewer
                 // failures are caught separately above and do not reach this alert.
                 DisplayAlert("Error", "Failed to load the selected file", "Ok");
             }
+        }
+
+        /// <summary>
+        /// Sets the chainage prefixes and the pin entry title to the current international display.
+        /// </summary>
+        private void updateInternational()
+        {
+            switch (alignmentWorkspace.internationalDisplay)
+            {
+                case "Chainage": labelChStart.Text = "CH"; break;
+                case "Station": labelChStart.Text = "ST"; break;
+                case "Meterage": labelChStart.Text = "M"; break;
+            }
+            labelChSearchStart.Text = labelChStart.Text;
+            labelLandChStart.Text = labelChStart.Text;
+            titlePinX.Text = alignmentWorkspace.internationalDisplay;
+            entryPinX.Placeholder = "Enter " + alignmentWorkspace.internationalDisplay;
         }
     }
 }

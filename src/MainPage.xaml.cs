@@ -5,13 +5,12 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
-using workspace;
 using Position = Xamarin.Forms.GoogleMaps.Position;
 using Polyline = Xamarin.Forms.GoogleMaps.Polyline;
 using Distance = Xamarin.Forms.GoogleMaps.Distance;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
-using workspace.dataTypes;
+using static AlignmentViewer.workspace.dataTypes;
 using CameraUpdate = Xamarin.Forms.GoogleMaps.CameraUpdate;
 using CameraPosition = Xamarin.Forms.GoogleMaps.CameraPosition;
 using Path = System.IO.Path;
@@ -47,6 +46,16 @@ namespace AlignmentViewer
 
         //Lists for the dropdown elements for the map view
         private List<MapType> mapTypeValues = new List<MapType>();
+
+        //Page state
+        private workspace alignmentWorkspace;
+        private Scale scale = new Scale();
+        private int currentPinId, currentTagAmount, selectedMapType, curLineID;
+        private double curOffset, offsetXToCenterTo, lat, lng, curWidth, curHeight;
+        private double currentScale = 1, startScale, startX, startY, x, y, xOffset, yOffset;
+        private double lX, lY, startLX, startLY, LStartScale, LCurrentScale;
+        private bool toUpdate = true, canDraw, firstload, isData, elevationFlag, xrepaint, yrepaint;
+        private nrgVector2 eGetCh;
 
 
         /// <summary>
@@ -399,7 +408,7 @@ namespace AlignmentViewer
                                     // list.
                                     setupAlignment(strFiles, false);
                                     setupPins(strFiles, false);
-                                    setupLines(strFiles, false);
+                                    loadLines(strFiles, false);
                                     setupTransformation(false);
                                     setupLinesList(strFiles);
                                 }
@@ -3446,7 +3455,7 @@ namespace AlignmentViewer
                                 // Manually Select Transformation
                                 manualSelection();
                             }
-                            loadSettings();
+                            StartUp();
                             listAllFolders();
                             firstload = true; //Prevents the user from doing this step again
                             CrossSettings.Current.AddOrUpdateValue("firstRun", true);

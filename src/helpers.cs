@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using workspace.dataTypes;                // <-- workspace.dataTypes.belmeto*
+using static AlignmentViewer.workspace.dataTypes;
 
 namespace AlignmentViewer
 {
@@ -71,7 +71,7 @@ namespace AlignmentViewer
         /// maxX with maxY. A span of 1000 m over 500 px with amount 50 gives 100. Anything under 1
         /// becomes 2.
         /// </summary>
-        public static int paddingCalc(belmetoVector3Bounds bounds, int pixelWidth, int pixelHeight, int amount = 50)
+        public static int paddingCalc(nrgVector3Bounds bounds, int pixelWidth, int pixelHeight, int amount = 50)
         {
             double paddingMeters = 0;
 
@@ -133,13 +133,13 @@ namespace AlignmentViewer
         /// <summary>
         /// Plan-only nearest search. An empty list returns 0, and ties keep the first point found.
         /// </summary>
-        public static int findNearestVector3InList(belmetoVector3 searchPoint, ref List<belmetoVector3> pointsList)
+        public static int findNearestVector3InList(nrgVector3 searchPoint, ref List<nrgVector3> pointsList)
         {
             var nd = 9999999999.0;
             int foundIndex = 0;
 
             int index = 0;
-            foreach (belmetoVector3 point in pointsList)
+            foreach (nrgVector3 point in pointsList)
             {
                 var dn1 = (double)(searchPoint.X - point.X);
                 var dn2 = (double)(searchPoint.Y - point.Y);
@@ -156,15 +156,15 @@ namespace AlignmentViewer
         }
 
         /// <summary>
-        /// Same rules as the belmetoVector3 overload, comparing against each point's coord.
+        /// Same rules as the nrgVector3 overload, comparing against each point's coord.
         /// </summary>
-        public static int findNearestVector3InList(belmetoVector3 searchPoint, ref List<belmetoSimplePoint> pointsList)
+        public static int findNearestVector3InList(nrgVector3 searchPoint, ref List<nrgSimplePoint> pointsList)
         {
             var nd = 9999999999.0;
             int foundIndex = 0;
 
             int index = 0;
-            foreach (belmetoSimplePoint point in pointsList)
+            foreach (nrgSimplePoint point in pointsList)
             {
                 var dn1 = (double)(searchPoint.X - point.coord.X);
                 var dn2 = (double)(searchPoint.Y - point.coord.Y);
@@ -417,12 +417,12 @@ namespace AlignmentViewer
         /// <summary>
         /// Each line is: number,"PS",X,Y,Z,"". Point numbers start at 0.
         /// </summary>
-        public static void exportVectorListToGPF(ref List<belmetoVector3> points, string filename)
+        public static void exportVectorListToGPF(ref List<nrgVector3> points, string filename)
         {
             var gpfString = new StringBuilder();
             gpfString.AppendLine(";BELMETO GROUND PLOT FILE VERSION 2");
             int pointNumber = 0;
-            foreach (belmetoVector3 model_point in points)
+            foreach (nrgVector3 model_point in points)
             {
                 gpfString.Append(pointNumber);
                 gpfString.Append(",\"");
@@ -445,7 +445,7 @@ namespace AlignmentViewer
         /// closing edge from the last vertex to the first. An odd count means inside. Fewer than 2
         /// vertices always gives false.
         /// </summary>
-        public static bool inPoly2(List<belmetoVector3> polyPoints, belmetoVector3 checkPoint)
+        public static bool inPoly2(List<nrgVector3> polyPoints, nrgVector3 checkPoint)
         {
             bool returnValue = false;
             int currentPoint = 0;
@@ -502,7 +502,7 @@ namespace AlignmentViewer
         /// <summary>
         /// Same crossing rules as inPoly2, taking the test point as separate X and Y values.
         /// </summary>
-        public static bool inPoly3(List<belmetoVector3> polyPoints, double X, double Y)
+        public static bool inPoly3(List<nrgVector3> polyPoints, double X, double Y)
         {
             bool returnValue = false;
             int lastPoint = 0;
@@ -555,7 +555,7 @@ namespace AlignmentViewer
         /// <summary>
         /// Same crossing rules as inPoly2.
         /// </summary>
-        public static bool inPoly3(List<belmetoVector3> polyPoints, belmetoVector3 checkPoint)
+        public static bool inPoly3(List<nrgVector3> polyPoints, nrgVector3 checkPoint)
         {
             bool returnValue = false;
             int lastPoint = 0;
@@ -620,7 +620,7 @@ namespace AlignmentViewer
         /// = 200, maxY = 300 and scale 2, the point (110, 250) gives x = 20 and y = 200 − 100 =
         /// 100.
         /// </summary>
-        public static intVertex coordToPixel(belmetoVector3 inputCoord, belmetoVector3Bounds coordBounds, float scale)
+        public static intVertex coordToPixel(nrgVector3 inputCoord, nrgVector3Bounds coordBounds, float scale)
         {
             var pixel = new intVertex();
 
@@ -642,9 +642,9 @@ namespace AlignmentViewer
         /// Inverse of coordToPixel using the same flip. Pixel (20, 100) with those bounds gives
         /// back (110, 250).
         /// </summary>
-        public static belmetoVector3 pixeltoCoord(intVertex inputCoord, belmetoVector3Bounds coordBounds, float scale)
+        public static nrgVector3 pixeltoCoord(intVertex inputCoord, nrgVector3Bounds coordBounds, float scale)
         {
-            var coordinate = new belmetoVector3();
+            var coordinate = new nrgVector3();
 
             double maxY = (coordBounds.maxY - coordBounds.minY) * scale;
 
@@ -808,13 +808,13 @@ namespace AlignmentViewer
         /// <summary>
         /// Each line is: Point n, PL,X,Y,Z. Numbering starts at 0.
         /// </summary>
-        public static void exportVector3ListToGPF(string filename,ref List<belmetoVector3> pointList)
+        public static void exportVector3ListToGPF(string filename,ref List<nrgVector3> pointList)
         {
             var gpfString = new StringBuilder();
             gpfString.AppendLine(";BELMETO GROUND PLOT FILE VERSION 2");
 
             int pointCount = 0;
-            foreach (belmetoVector3 newPoint in pointList)
+            foreach (nrgVector3 newPoint in pointList)
             {
                 gpfString.AppendLine("Point " + pointCount + ", PL," + newPoint.X + "," + newPoint.Y + "," + newPoint.Z);
 
@@ -822,14 +822,14 @@ namespace AlignmentViewer
             }
         }
 
-        public static void exportVector3ListToGPF(ref List<belmetoVector3> pointList)
+        public static void exportVector3ListToGPF(ref List<nrgVector3> pointList)
         {
 
             var gpfString = new StringBuilder();
             gpfString.AppendLine(";BELMETO GROUND PLOT FILE VERSION 2");
 
             int pointCount = 0;
-            foreach (belmetoVector3 newPoint in pointList)
+            foreach (nrgVector3 newPoint in pointList)
             {
                 gpfString.AppendLine("Point " + pointCount + ", PL," + newPoint.X + "," + newPoint.Y + "," + newPoint.Z);
 
@@ -1090,7 +1090,7 @@ namespace AlignmentViewer
             }
         }
 
-        public static double get3DLengthBetweenXYZ(belmetoVector3 pt1, belmetoVector3 pt2)
+        public static double get3DLengthBetweenXYZ(nrgVector3 pt1, nrgVector3 pt2)
         {
             double X1 = pt1.X;
             double Y1 = pt1.Y;
@@ -1107,7 +1107,7 @@ namespace AlignmentViewer
             return returnValue;
         }
 
-        public static double get2DLengthBetweenXYZ(belmetoVector3 pt1, belmetoVector3 pt2)
+        public static double get2DLengthBetweenXYZ(nrgVector3 pt1, nrgVector3 pt2)
         {
             double X1 = pt1.X;
             double Y1 = pt1.Y;
@@ -1124,11 +1124,11 @@ namespace AlignmentViewer
             double returnValue = Math.Sqrt((Math.Pow(dX, 2) + Math.Pow(dY, 2)));
             return returnValue;
         }
-        public static double get2DLengthBetweenVector3andXYZ(belmetoVector3 pt1, belmetoVector3 pt2)
+        public static double get2DLengthBetweenVector3andXYZ(nrgVector3 pt1, nrgVector3 pt2)
         {
             return Math.Sqrt((Math.Pow(pt2.X - pt1.X, 2) + Math.Pow(pt2.Y - pt1.Y, 2)));
         }
-        public static double get3DLengthBetweenVertex(belmetoVertex pt1, belmetoVertex pt2)
+        public static double get3DLengthBetweenVertex(nrgVertex pt1, nrgVertex pt2)
         {
             double X1 = pt1.X;
             double Y1 = pt1.Y;
@@ -1180,9 +1180,9 @@ namespace AlignmentViewer
         /// Clockwise rotation by the given angle. Rotating (1, 0) by π/2 about the origin gives (0,
         /// −1).
         /// </summary>
-        public static belmetoVector3 rotateXYClockWiseAroundOrigin(double x, double y, double clockWiseAngle, double originX, double originY)
+        public static nrgVector3 rotateXYClockWiseAroundOrigin(double x, double y, double clockWiseAngle, double originX, double originY)
         {
-            var newPoint = new belmetoVector3();
+            var newPoint = new nrgVector3();
             newPoint.X = (double)(originX + Math.Cos(clockWiseAngle) * (x - originX) + Math.Sin(clockWiseAngle) * (y - originY));
             newPoint.Y = (double)(originY - Math.Sin(clockWiseAngle) * (x - originX) + Math.Cos(clockWiseAngle) * (y - originY));
             
@@ -1306,7 +1306,7 @@ namespace AlignmentViewer
             offset = Math.Sin(angleDiff) * resultsDistance;
         }
 
-        public static belmetoVector2 PRC(double east, double north, double brg, double dist, double scalefactor)
+        public static nrgVector2 PRC(double east, double north, double brg, double dist, double scalefactor)
         {
             double P = 0;
             double a, b = 0;
@@ -1337,7 +1337,7 @@ namespace AlignmentViewer
             }
             er = east + a;
             nr = north + b;
-            return new belmetoVector2 { X = er, Y = nr };
+            return new nrgVector2 { X = er, Y = nr };
         }
 
         public static void PRC(double east, double north, double brg, double dist, ref double easta, ref double northa, double scalefactor)
@@ -1372,13 +1372,13 @@ namespace AlignmentViewer
         /// Plan-only nearest search. An empty list returns 0 and ties keep the first.
         /// distanceTolerance does not affect the result.
         /// </summary>
-        public static int findnearestPoint(belmetoPoint searchPoint, List<belmetoPoint> pointsList, double distanceTolerance = 1)
+        public static int findnearestPoint(nrgPoint searchPoint, List<nrgPoint> pointsList, double distanceTolerance = 1)
         {
             var nd = 9999999999.0;
             int foundIndex = 0;
 
             int index = 0;
-            foreach (belmetoPoint point in pointsList)
+            foreach (nrgPoint point in pointsList)
             {
                 var dn1 = (double)(searchPoint.coord.X - point.coord.X);
                 var dn2 = (double)(searchPoint.coord.Y - point.coord.Y);
@@ -1428,15 +1428,15 @@ namespace AlignmentViewer
         /// Level on the 3D line pt1→pt2 at the plan position of targetPoint. The X and Y ratios
         /// along the line are averaged, so a line parallel to either axis divides by zero.
         /// </summary>
-        public static double getLevelFromLineKnownPoints(belmetoVertex pt1, belmetoVertex pt2, belmetoVector3 targetPoint)
+        public static double getLevelFromLineKnownPoints(nrgVertex pt1, nrgVertex pt2, nrgVector3 targetPoint)
         {
-            belmetoVector3 ab = new belmetoVector3
+            nrgVector3 ab = new nrgVector3
             {
                 X = pt2.X - pt1.X,
                 Y = pt2.Y - pt1.Y,
                 Z = pt2.Z - pt1.Z
             };
-            belmetoVector3 apB = new belmetoVector3
+            nrgVector3 apB = new nrgVector3
             {
                 X = targetPoint.X - pt1.X,
                 Y = targetPoint.Y - pt1.Y,
@@ -1451,7 +1451,7 @@ namespace AlignmentViewer
             double normalX = ab.X / vectorNormalX;
             double normalY = ab.Y / vectorNormalY;
             double normalZ = ab.Z / vectorNormalZ;
-            belmetoVector3 normal = new belmetoVector3();
+            nrgVector3 normal = new nrgVector3();
             normal.X = normalX;
             normal.Y = normalY;
             normal.Z = normalZ;
@@ -1459,7 +1459,7 @@ namespace AlignmentViewer
             double XScalar = apB.X / vectorNormalX;
             double YScalar = apB.Y / vectorNormalY;
             double ZScalar = 0;  // not needed since it has no Z value
-            belmetoVector3 NormalScalar = new belmetoVector3();
+            nrgVector3 NormalScalar = new nrgVector3();
             NormalScalar.X = XScalar;
             NormalScalar.Y = YScalar;
             NormalScalar.Z = ZScalar;
@@ -1475,7 +1475,7 @@ namespace AlignmentViewer
         /// Signed area test. Its sign tells which side of line p2-p3 the point p1 lies on, and is
         /// used to test a point against triangle edges.
         /// </summary>
-        public static double sign(belmetoVector3 p1, belmetoVector3 p2, belmetoVector3 p3)
+        public static double sign(nrgVector3 p1, nrgVector3 p2, nrgVector3 p3)
         {
             return (((p1.X - p3.X) * (p2.Y - p3.Y)) - ((p2.X - p3.X) * (p1.Y - p3.Y)));
         }
@@ -1485,7 +1485,7 @@ namespace AlignmentViewer
         /// = 0 and the expression reduces to Lev0. Vertices that are collinear in plan make the
         /// denominator 0.
         /// </summary>
-        public static double calcLevelOnPlane(belmetoVector3 p, belmetoVertex p0, belmetoVertex p1, belmetoVertex p2)
+        public static double calcLevelOnPlane(nrgVector3 p, nrgVertex p0, nrgVertex p1, nrgVertex p2)
         {
             double EP0 = p.X - p0.X;
             double NP0 = p.Y - p0.Y;
@@ -1510,7 +1510,7 @@ namespace AlignmentViewer
         /// targetPoint. It tests the three edges in the order P0-P1, P1-P2, P2-P0, which pair with
         /// neighbours N0, N1 and N2. It returns the neighbour across the first edge crossed, or −1.
         /// </summary>
-        public static int getNextTriByEdgeIntersection(belmetoVector3 sourcePoint, belmetoVector3 targetPoint, ref belmetoTriangle[] triangles, ref belmetoVertex[] vertices, int targetTriangle, int currentTriangle, int lastTriangle, ref belmetoVector3 intersectionPoint, double brg)
+        public static int getNextTriByEdgeIntersection(nrgVector3 sourcePoint, nrgVector3 targetPoint, ref nrgTriangle[] triangles, ref nrgVertex[] vertices, int targetTriangle, int currentTriangle, int lastTriangle, ref nrgVector3 intersectionPoint, double brg)
         {
             int foundTri = -1;
 
@@ -1545,8 +1545,8 @@ namespace AlignmentViewer
 
                     // The Z value of the crossing is taken from the plane of the current triangle,
                     // so the profile follows the surface.
-                    var newZ = calcLevelOnPlane(new belmetoVector3 { X = sourcePointBrg.X, Y = sourcePointBrg.Y, Z = 0 }, vertices[triangles[currentTriangle].P0], vertices[triangles[currentTriangle].P1], vertices[triangles[currentTriangle].P2]);
-                    intersectionPoint = new belmetoVector3 { X = sourcePointBrg.X, Y = sourcePointBrg.Y, Z = newZ };
+                    var newZ = calcLevelOnPlane(new nrgVector3 { X = sourcePointBrg.X, Y = sourcePointBrg.Y, Z = 0 }, vertices[triangles[currentTriangle].P0], vertices[triangles[currentTriangle].P1], vertices[triangles[currentTriangle].P2]);
+                    intersectionPoint = new nrgVector3 { X = sourcePointBrg.X, Y = sourcePointBrg.Y, Z = newZ };
                 }
             }
             inBoxBrg = helpers.functionInBox2(sourcePoint.X, sourcePoint.Y, targetPoint.X, targetPoint.Y, sourcePointBrg2.X, sourcePointBrg2.Y, 0);
@@ -1562,8 +1562,8 @@ namespace AlignmentViewer
                     foundinter = true;
                     foundTri = triangles[currentTriangle].N1;
 
-                    var newZ = calcLevelOnPlane(new belmetoVector3 { X = sourcePointBrg2.X, Y = sourcePointBrg2.Y, Z = 0 }, vertices[triangles[currentTriangle].P0], vertices[triangles[currentTriangle].P1], vertices[triangles[currentTriangle].P2]);
-                    intersectionPoint = new belmetoVector3 { X = sourcePointBrg2.X, Y = sourcePointBrg2.Y, Z = newZ };
+                    var newZ = calcLevelOnPlane(new nrgVector3 { X = sourcePointBrg2.X, Y = sourcePointBrg2.Y, Z = 0 }, vertices[triangles[currentTriangle].P0], vertices[triangles[currentTriangle].P1], vertices[triangles[currentTriangle].P2]);
+                    intersectionPoint = new nrgVector3 { X = sourcePointBrg2.X, Y = sourcePointBrg2.Y, Z = newZ };
                 }
             }
             inBoxBrg = helpers.functionInBox2(sourcePoint.X, sourcePoint.Y, targetPoint.X, targetPoint.Y, sourcePointBrg3.X, sourcePointBrg3.Y, 0);
@@ -1579,8 +1579,8 @@ namespace AlignmentViewer
                     foundinter = true;
                     foundTri = triangles[currentTriangle].N2;
 
-                    var newZ = calcLevelOnPlane(new belmetoVector3 { X = sourcePointBrg3.X, Y = sourcePointBrg3.Y, Z = 0 }, vertices[triangles[currentTriangle].P0], vertices[triangles[currentTriangle].P1], vertices[triangles[currentTriangle].P2]);
-                    intersectionPoint = new belmetoVector3 { X = sourcePointBrg3.X, Y = sourcePointBrg3.Y, Z = newZ };
+                    var newZ = calcLevelOnPlane(new nrgVector3 { X = sourcePointBrg3.X, Y = sourcePointBrg3.Y, Z = 0 }, vertices[triangles[currentTriangle].P0], vertices[triangles[currentTriangle].P1], vertices[triangles[currentTriangle].P2]);
+                    intersectionPoint = new nrgVector3 { X = sourcePointBrg3.X, Y = sourcePointBrg3.Y, Z = newZ };
                 }
             }
 
@@ -1591,9 +1591,9 @@ namespace AlignmentViewer
         /// Intersects two infinite lines using A·x + B·y = C forms. The Z of a found point is
         /// always 0.
         /// </summary>
-        public static belmetoVector3 LineIntersectionPoint(belmetoVector3 ps1, belmetoVector3 pe1, belmetoVertex ps2, belmetoVertex pe2, double tol)
+        public static nrgVector3 LineIntersectionPoint(nrgVector3 ps1, nrgVector3 pe1, nrgVertex ps2, nrgVertex pe2, double tol)
         {
-            belmetoVector3 diffnan = new belmetoVector3();
+            nrgVector3 diffnan = new nrgVector3();
             diffnan.X = nullPointValue;
             diffnan.Y = nullPointValue;
             diffnan.Z = nullPointValue;
@@ -1616,12 +1616,12 @@ namespace AlignmentViewer
             // direction of the two lines.
             if (delta < tol)
             {
-                return new belmetoVector3 { X = nullPointValue, Y = nullPointValue, Z = nullPointValue };
+                return new nrgVector3 { X = nullPointValue, Y = nullPointValue, Z = nullPointValue };
             }
             else
             {
                 // now return the intersection point
-                return new belmetoVector3()
+                return new nrgVector3()
                 {
                     X = (B2 * C1 - B1 * C2) / delta,
                     Y = (A1 * C2 - A2 * C1) / delta,
@@ -1634,7 +1634,7 @@ namespace AlignmentViewer
         /// Intersects two lines, each given by a point and a bearing, in plan. If the lines are
         /// parallel or nearly vertical-parallel, the result stays at nullPointValue.
         /// </summary>
-        public static belmetoVector3 IntersectTwoBrgLines(double Eocc, double Nocc, double brg, double Eocc2, double Nocc2, double brg2)
+        public static nrgVector3 IntersectTwoBrgLines(double Eocc, double Nocc, double brg, double Eocc2, double Nocc2, double brg2)
         {
             double a = nullPointValue;
             double b = nullPointValue;
@@ -1687,7 +1687,7 @@ namespace AlignmentViewer
                 }
             }
 
-            var retVector = new belmetoVector3();
+            var retVector = new nrgVector3();
             retVector.X = E;
             retVector.Y = N;
             retVector.Z = 0;
@@ -1699,7 +1699,7 @@ namespace AlignmentViewer
         /// Finds the closest approach of two 3D lines using parameters isx on the first line and
         /// isxr on the second. A point is returned only when the gap between them is small.
         /// </summary>
-        public static belmetoVector3 Intersect3DLines(double X1, double Y1, double Z1, double X2, double Y2, double Z2, double X3, double Y3, double Z3, double X4, double Y4, double z4, Boolean IPWithinLimits = true)
+        public static nrgVector3 Intersect3DLines(double X1, double Y1, double Z1, double X2, double Y2, double Z2, double X3, double Y3, double Z3, double X4, double Y4, double z4, Boolean IPWithinLimits = true)
         {
             var X = 0.0;
             var Y = 0.0;
@@ -1787,7 +1787,7 @@ namespace AlignmentViewer
                 Z = nullPointValue;
             }
 
-            var retVector = new belmetoVector3();
+            var retVector = new nrgVector3();
             retVector.X = X;
             retVector.Y = Y;
             retVector.Z = Z;
@@ -1828,7 +1828,7 @@ namespace AlignmentViewer
             return Math.Sqrt(p * (p - p0p1Dist) * (p - p1p2Dist) * (p - p2p0Dist));
         }
 
-        public static double CalcTriSurfaceArea(belmetoVector3 p0, belmetoVector3 p1, belmetoVector3 p2)
+        public static double CalcTriSurfaceArea(nrgVector3 p0, nrgVector3 p1, nrgVector3 p2)
         {
             double p0p1Dist = Math.Sqrt((p0.X - p1.X) * (p0.X - p1.X) + (p0.Y - p1.Y) * (p0.Y - p1.Y) + (p0.Z - p1.Z) * (p0.Z - p1.Z));
             double p1p2Dist = Math.Sqrt((p1.X - p2.X) * (p1.X - p2.X) + (p1.Y - p2.Y) * (p1.Y - p2.Y) + (p1.Z - p2.Z) * (p1.Z - p2.Z));
@@ -1981,7 +1981,7 @@ namespace AlignmentViewer
         /// <summary>
         /// node is 1-based: 1, 2 and 3 select P0, P1 and P2. Any other value returns 0.
         /// </summary>
-        public static double getXFromVert(ref belmetoTriangle triangle, ref belmetoVertex[] vertices, int node)
+        public static double getXFromVert(ref nrgTriangle triangle, ref nrgVertex[] vertices, int node)
         {
             if (node == 1) { return vertices[triangle.P0].X; }
             if (node == 2) { return vertices[triangle.P1].X; }
@@ -1989,7 +1989,7 @@ namespace AlignmentViewer
             return 0;
         }
 
-        public static double getYFromVert(ref belmetoTriangle triangle, ref belmetoVertex[] vertices, int node)
+        public static double getYFromVert(ref nrgTriangle triangle, ref nrgVertex[] vertices, int node)
         {
             if (node == 1) { return vertices[triangle.P0].Y; }
             if (node == 2) { return vertices[triangle.P1].Y; }
@@ -2000,7 +2000,7 @@ namespace AlignmentViewer
         /// <summary>
         /// node is 1-based: 1, 2 and 3 select N0, N1 and N2. Any other value returns 0.
         /// </summary>
-        public static double getNodeFromVert(ref belmetoTriangle triangle, int node)
+        public static double getNodeFromVert(ref nrgTriangle triangle, int node)
         {
             if (node == 1) { return triangle.N0; }
             if (node == 2) { return triangle.N1; }
@@ -2013,7 +2013,7 @@ namespace AlignmentViewer
         /// success it is converted to a 0-based index and the method returns true. On entry,
         /// triangle is a 1-based hint: 0 or a value past the end starts from the last triangle.
         /// </summary>
-        public static bool findTri64(double X, double Y, ref belmetoVertex[] vertices, ref belmetoTriangle[] triangles, ref int triangle, ref int edge)
+        public static bool findTri64(double X, double Y, ref nrgVertex[] vertices, ref nrgTriangle[] triangles, ref int triangle, ref int edge)
         {
             bool findTri64Return = false;
             int count = 0;
@@ -2229,7 +2229,7 @@ namespace AlignmentViewer
         /// Same walk as findTri64, with X and Y passed by reference. Both hint and result follow
         /// the same 1-based and 0-based rules.
         /// </summary>
-        public static bool findTri64PC(ref double X, ref double Y, ref belmetoVertex[] vertices, ref belmetoTriangle[] triangles, ref int triangle, ref int edge)
+        public static bool findTri64PC(ref double X, ref double Y, ref nrgVertex[] vertices, ref nrgTriangle[] triangles, ref int triangle, ref int edge)
         {
             bool findTri64Return = false;
             int count = 0;
@@ -2444,14 +2444,14 @@ namespace AlignmentViewer
             }
         }
 
-        public static belmetoLayer GPFFiletoGPFLayer(string inputFile)
+        public static nrgLayer GPFFiletoGPFLayer(string inputFile)
         {
-            var fileLoaded = new belmetoLayer();
-            var inputBounds = new belmetoVector3Bounds();
+            var fileLoaded = new nrgLayer();
+            var inputBounds = new nrgVector3Bounds();
 
-            var allData = belmetoFileRead.reader.loadAsciiToStringList(inputFile, true);
+            var allData = nrgFileRead.reader.loadAsciiToStringList(inputFile, true);
 
-            var newPointsList = new List<belmetoPoint>();
+            var newPointsList = new List<nrgPoint>();
             var notesList = new List<string>();
 
             var count = 0;  // used to keep track of the lines
@@ -2502,10 +2502,10 @@ namespace AlignmentViewer
                 }
 
                 newPointsList.Add(
-                            new belmetoPoint
+                            new nrgPoint
                             {
                                 pointNumber = splitstring[0],
-                                coord = new belmetoVector3
+                                coord = new nrgVector3
                                 {
                                     X = X1,
                                     Y = Y1,
@@ -2525,13 +2525,13 @@ namespace AlignmentViewer
             var offsetZThis = (long)(inputBounds.minZ + (inputBounds.maxZ - inputBounds.minZ) / 2);
 
             fileLoaded.fileLoaded = true;
-            fileLoaded.belmetoPointsList = newPointsList;
+            fileLoaded.nrgPointsList = newPointsList;
 
             fileLoaded.coordOffsetX = offsetXThis;
             fileLoaded.coordOffsetY = offsetYThis;
             fileLoaded.coordOffsetZ = offsetZThis;
 
-            fileLoaded.belmetoVector3Bounds = inputBounds;
+            fileLoaded.nrgVector3Bounds = inputBounds;
 
             // MUST be the file path
             fileLoaded.sourceFileName = inputFile;

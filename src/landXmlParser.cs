@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using helpers;
-using workspace.dataTypes;
-using locations.data;
+using static AlignmentViewer.helpers;
+using static AlignmentViewer.workspace.dataTypes;
 using System.Collections.Generic;
-using formatting;
 using alignments;
 using nrgFileRead;
 

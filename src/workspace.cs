@@ -760,7 +760,7 @@ namespace AlignmentViewer
 						foreach (dataTypes.nrgPoint point in this.nrgPointsList)
 						{
 							dataTypes.nrgAlignmentVector5 lstWorkingAlignment = new dataTypes.nrgAlignmentVector5();
-							if (this.alignments[alignmentNumber].horizontal.getChainageAndOffset(new nrgVector2() { X = point.coord.X, Y = point.coord.Y }, out lstWorkingAlignment))
+							if (this.alignments[alignmentNumber].horizontal.getChainageAndOffset(new nrgVector2() { X = point.coord.X, Y = point.coord.Y }, ref lstWorkingAlignment))
 							{
 								point.chainage = lstWorkingAlignment.chainage;
 								point.offset = lstWorkingAlignment.offset;

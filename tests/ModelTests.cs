@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using AlignmentViewer;
+using alignments;
+using nrgFileRead;
+using Xunit;
+using static AlignmentViewer.workspace.dataTypes;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AlignmentViewer.Tests
+{
+    /// <summary>
+    /// The file reader, the GPF reader, the alignment geometry and loaders, and the conversions.
+    /// </summary>
+    public class ModelTests : IDisposable
+    {
+        // A haul road: straight, entry transition, 200 m right-hand arc, exit transition, straight.
+        const string road =
+            "H,0,0,249467.421,362001.545,0.5235987756,0,0\n" +
+            "H,150,150,249542.421,362131.4488,0.5235987756,200,12000\n" +
+            "H,210,210,249574.9475,362181.796,0.6735987756,200,0\n" +
+            "H,330,390,249731.4739,362260.0106,1.4235987756,200,12000\n" +
+            "H,390,390,249731.4739,362260.0106,1.4235987756,0,0\n" +
+            "H,550,550,249889.7437,362283.4772,1.4235987756,0,0\n" +
+            "V,0,20.5,0\nV,200,24.5,-1500\nV,550,23.5,0\n";
+
+        readonly string folder = Path.Combine(Path.GetTempPath(), "avtest-" + Guid.NewGuid().ToString("N"));
+
+        public ModelTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        string write(string name, string text)
+        {
+            string path = Path.Combine(folder, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        alignment loadRoad()
+        {
+            var a = new alignment();
+            a.loadNST(write("road.nst", road));
+            return a;
+        }
+
+        [Fact]
+        public void ReaderListsFullPathsAndSkipsTheGpfHeader()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Project"));
+            string gpf = write("a.gpf", ";BELMETO GROUND PLOT FILE VERSION 2\n1,PS,1,2,3\n");
+            Assert.Equal(new List<string> { folder + "/a.gpf" }, reader.listFiles(folder + "/"));
+            Assert.Equal(new List<string> { folder + "/Project" }, reader.listFolders(folder + "/"));
+            Assert.True(reader.fileExists(gpf));
+            Assert.False(reader.fileExists(folder + "/missing.gpf"));
+            Assert.Equal(new List<string> { "1,PS,1,2,3" }, reader.loadAsciiToStringList(gpf, true));
+            Assert.Equal(2, reader.loadAsciiToStringList(gpf, false).Count);
+        }
+
+        [Fact]
+        public void GpfLayerKeepsPointsCodesAndLeavesNoLevelOutOfTheBounds()
+        {
+            string gpf = write("pts.gpf", ";BELMETO GROUND PLOT FILE VERSION 2\n1,\"KB/ST\",100.5,200.25,10,\"kerb\"\n2,TR,110,190,-999\n3,KB,90,210,12\n");
+            var layer = helpers.GPFFiletoGPFLayer(gpf);
+            Assert.Equal(3, layer.nrgPointsList.Count);
+            Assert.Equal("KB", layer.nrgPointsList[0].fieldCodeList[0].majorCode);
+            Assert.Equal("kerb", layer.nrgPointsList[0].notesList[0]);
+            Assert.Equal(-999, layer.nrgPointsList[1].coord.Z);
+            Assert.Equal(10, layer.nrgVector3Bounds.minZ);
+            Assert.Equal(12, layer.nrgVector3Bounds.maxZ);
+            Assert.Equal(90, layer.nrgVector3Bounds.minX);
+            // As pins: name,note,E,N and the level as a tag.
+            Assert.Equal("1,kerb,100.5,200.25,10", new alignment().loadGPF(gpf)[0]);
+        }
+
+        [Fact]
+        public void ChainageAndOffsetRoundTripOnEveryElementAndFailOffTheEnds()
+        {
+            var h = loadRoad().horizontal;
+            Assert.Equal(new[] { helpers.HorizontalElementType.Straight, helpers.HorizontalElementType.Spiral, helpers.HorizontalElementType.Arc,
+                helpers.HorizontalElementType.Spiral, helpers.HorizontalElementType.Straight }, h.elements.Take(5).Select(e => e.ElementType));
+            foreach (double ch in new[] { 75.0, 180, 270, 360, 470 })
+            {
+                foreach (double off in new[] { -8.5, 6.0 })
+                {
+                    var result = new nrgAlignmentVector5();
+                    Assert.True(h.getChainageAndOffset(h.CoordsAtChAndOffset(ch, off), ref result));
+                    Assert.Equal(ch, result.chainage, 3);
+                    Assert.Equal(off, result.offset, 3);
+                }
+            }
+            // Right is positive: 6 m right of the first straight (bearing 30°) lies to the south-east.
+            var right = h.CoordsAtChAndOffset(0, 6);
+            Assert.True(right.X > h.elements[0].East && right.Y < h.elements[0].North);
+            var before = helpers.PRC(h.elements[0].East, h.elements[0].North, h.elements[0].BrgOrigin + Math.PI, 10, 1);
+            var after = helpers.PRC(h.elements.Last().East, h.elements.Last().North, h.elements.Last().BrgOrigin, 10, 1);
+            var none = new nrgAlignmentVector5();
+            Assert.False(h.getChainageAndOffset(before, ref none));
+            Assert.False(h.getChainageAndOffset(after, ref none));
+            Assert.False(new alignment().horizontal.getChainageAndOffset(before, ref none));
+            Assert.Throws<ArgumentOutOfRangeException>(() => h.CoordsAtChAndOffset(600, 0));
+            // Compare looks only at the elements it is given, and writes into the result passed.
+            var onArc = h.CoordsAtChAndOffset(270, 3);
+            var compared = new nrgAlignmentVector5();
+            Assert.True(h.Compare(onArc, 2, compared, 1));
+            Assert.Equal(3, compared.offset, 3);
+            Assert.False(h.Compare(onArc, 0, new nrgAlignmentVector5(), -1));
+        }
+
+        [Fact]
+        public void SavedNstAndTheSameRoadInLandXmlGiveTheSamePoints()
+        {
+            var a = loadRoad();
+            string saved = Path.Combine(folder, "saved.nst");
+            a.saveNST(saved);
+            var b = new alignment();
+            b.loadNST(saved);
+            Assert.Equal(3, b.vertical.elements.Count);
+
+            var e = a.horizontal.elements;
+            Func<int, string> point = i => e[i].North.ToString(CultureInfo.InvariantCulture) + " " + e[i].East.ToString(CultureInfo.InvariantCulture);
+            string xml = "<LandXML xmlns=\"http://www.landxml.org/schema/LandXML-1.2\"><Units><Metric angularUnit=\"radians\"/></Units><Alignments>" +
+                "<Alignment name=\"Haul\" staStart=\"0\" length=\"550\"><CoordGeom>" +
+                $"<Line length=\"150\"><Start>{point(0)}</Start><End>{point(1)}</End></Line>" +
+                $"<Spiral length=\"60\" radiusStart=\"INF\" radiusEnd=\"200\" rot=\"cw\" spiType=\"clothoid\"><Start>{point(1)}</Start><End>{point(2)}</End></Spiral>" +
+                $"<Curve length=\"120\" radius=\"200\" rot=\"cw\"><Start>{point(2)}</Start><End>{point(3)}</End></Curve>" +
+                $"<Spiral length=\"60\" radiusStart=\"200\" radiusEnd=\"INF\" rot=\"cw\" spiType=\"clothoid\"><Start>{point(3)}</Start><End>{point(4)}</End></Spiral>" +
+                $"<Line length=\"160\"><Start>{point(4)}</Start><End>{point(5)}</End></Line>" +
+                "</CoordGeom><Profile><ProfAlign><PVI>0 20.5</PVI><PVI>550 23.5</PVI></ProfAlign></Profile></Alignment></Alignments></LandXML>";
+            var parser = new LandXmlParser();
+            parser.LoadLandXmlFile(write("road.xml", xml));
+            Assert.Equal(1, parser.GetNrgAlignmentCount);
+            var c = parser.GetNrgAlignment(0);
+            Assert.Equal("Haul", c.stringName);
+            foreach (double ch in new[] { 0.0, 120, 180, 260, 350, 500, 550 })
+            {
+                var expected = a.horizontal.CoordsAtChAndOffset(ch, -4);
+                foreach (var other in new[] { b, c })
+                {
+                    var got = other.horizontal.CoordsAtChAndOffset(ch, -4);
+                    Assert.Equal(expected.X, got.X, 3);
+                    Assert.Equal(expected.Y, got.Y, 3);
+                }
+            }
+        }
+
+        [Fact]
+        public void TransformationsProjectAsTheOrdnanceSurveyExampleAndRoundTrip()
+        {
+            var al = new alignment();
+            var os = al.createOSTrans();
+            var h = new helpers();
+            double lat = 52 + 39 / 60.0 + 27.2531 / 3600, lng = 1 + 43 / 60.0 + 4.5177 / 3600;
+            double phi0 = os.PHIO * 180 / Math.PI, lam0 = os.LAMO * 180 / Math.PI;
+            Assert.Equal(651409.903, h.Lat_Long_to_East(lat, lng, os.P_A, os.P_B, os.P_EO, os.P_FO, phi0, lam0), 3);
+            Assert.Equal(313177.270, helpers.Lat_Long_to_North(lat, lng, os.P_A, os.P_B, os.P_EO, os.P_NO, os.P_FO, phi0, lam0), 3);
+
+            string dat = write("Site.dat", "name=Site\nWGS84_A=6378137\nWGS84_B=6356752.3141\nP_A=6377563.396\nP_B=6356256.909\nP_FO=0.9996012717\n" +
+                "P_EO=400000\nP_NO=-100000\nPHIO=0.855211333477221\nLAMO=-0.0349065850398866\np_translation_parallel_to_X=-446.448\n" +
+                "p_translation_parallel_to_Y=125.157\np_translation_parallel_to_Z=-542.06\np_scale_change=20.4894\np_rotation_about_X=-0.1502\n" +
+                "p_rotation_about_Y=-0.247\np_rotation_about_Z=-0.8421\nsiteShiftE=2.5\nsiteShiftN=-1.5\nsiteScale=1.0002\n");
+            var site = al.ReadTransformation(dat);
+            Assert.Equal("Site", site.name);
+            Assert.Equal(1.0002, site.siteScale);
+            var osEN = h.ENLFromLatLongAlt(53.135436, -4.250162, 0, 0, 0, 0, os);
+            var siteEN = h.ENLFromLatLongAlt(53.135436, -4.250162, 0, 0, 0, 0, site);
+            Assert.Equal(osEN.Key / 1.0002 - 2.5, siteEN.Key, 6);
+            foreach (var ts in new[] { os, site })
+            {
+                var en = h.ENLFromLatLongAlt(53.135436, -4.250162, 0, 0, 0, 0, ts);
+                var back = h.LatLongAltFromENL(en.Key, en.Value, 0, 0, 0, 0, ts);
+                Assert.Equal(53.135436, back.Key, 7);
+                Assert.Equal(-4.250162, back.Value, 7);
+            }
+        }
+    }
+}
