@@ -1367,13 +1367,6 @@ namespace AlignmentViewer
                         //Setup the chainage input boxes
                         setUpChOffPin();
 
-                        // A selected pin's address is rewritten whenever the coordinate panel
-                        // changes.
-                        if (mapObject.SelectedPin != null)
-                        {
-                            changePinAddres("Chainage");
-                        }
-
                         gridENPanel.IsVisible = false;
                         gridLatLongPanel.IsVisible = false;
                         gridPcodePanel.IsVisible = false;
@@ -1382,17 +1375,18 @@ namespace AlignmentViewer
                         buttonEN.Opacity = 0.5;
                         buttonLatLong.Opacity = 0.5;
                         buttonPcode.Opacity = 0.5;
+                        // A selected pin's address is rewritten whenever the coordinate panel
+                        // changes.
+                        if (mapObject.SelectedPin != null)
+                        {
+                            changePinAddres("Chainage");
+                        }
                     };
 
             buttonEN.Clicked += (sender, args) =>
                     {
                         // Setup the easting northing input boxes
                         setUpENPin();
-
-                        if (mapObject.SelectedPin != null)
-                        {
-                            changePinAddres("Easting Northing");
-                        }
 
                         gridChainagePanel.IsVisible = false;
                         gridLatLongPanel.IsVisible = false;
@@ -1402,17 +1396,16 @@ namespace AlignmentViewer
                         buttonChOff.Opacity = 0.5;
                         buttonLatLong.Opacity = 0.5;
                         buttonPcode.Opacity = 0.5;
+                        if (mapObject.SelectedPin != null)
+                        {
+                            changePinAddres("Easting Northing");
+                        }
                     };
 
             buttonLatLong.Clicked += (sender, args) =>
                     {
                         //Setup the latitude longitude input boxes
                         setUpLLPin();
-
-                        if (mapObject.SelectedPin != null)
-                        {
-                            changePinAddres("Latitude Longitude");
-                        }
 
                         gridChainagePanel.IsVisible = false;
                         gridENPanel.IsVisible = false;
@@ -1422,6 +1415,10 @@ namespace AlignmentViewer
                         buttonChOff.Opacity = 0.5;
                         buttonEN.Opacity = 0.5;
                         buttonPcode.Opacity = 0.5;
+                        if (mapObject.SelectedPin != null)
+                        {
+                            changePinAddres("Latitude Longitude");
+                        }
                     };
 
             // Postcode mode shares the lat/long entry setup, then looks up the postcode of the pin
@@ -1433,11 +1430,6 @@ namespace AlignmentViewer
                     //Setup the latitude longitude input boxes
                     setUpLLPin();
 
-                    if (mapObject.SelectedPin != null)
-                    {
-                        changePinAddres("Latitude Longitude");
-                    }
-
                     gridChainagePanel.IsVisible = false;
                     gridENPanel.IsVisible = false;
                     gridLatLongPanel.IsVisible = false;
@@ -1446,6 +1438,10 @@ namespace AlignmentViewer
                     buttonChOff.Opacity = 0.5;
                     buttonEN.Opacity = 0.5;
                     buttonLatLong.Opacity = 0.5;
+                    if (mapObject.SelectedPin != null)
+                    {
+                        changePinAddres("Latitude Longitude");
+                    }
 
                     double getLatitude, getLongitude;
                     double.TryParse(labelLat.Text, out getLatitude);
@@ -1524,11 +1520,6 @@ namespace AlignmentViewer
                         //Setup the chainage input boxes
                         setUpChOffPin();
 
-                        if (mapObject.SelectedPin != null)
-                        {
-                            changePinAddres("Chainage");
-                        }
-
                         gridENSearch.IsVisible = false;
                         gridLatLongSearch.IsVisible = false;
                         gridPcodeSearch.IsVisible = false;
@@ -1537,6 +1528,10 @@ namespace AlignmentViewer
                         buttonENSearch.Opacity = 0.5;
                         buttonLatLongSearch.Opacity = 0.5;
                         buttonPcodeSearch.Opacity = 0.5;
+                        if (mapObject.SelectedPin != null)
+                        {
+                            changePinAddres("Chainage");
+                        }
                     };
 
             buttonENSearch.Clicked += (sender, args) =>
@@ -1544,10 +1539,6 @@ namespace AlignmentViewer
                         // Setup the easting northing input boxes
                         setUpENPin();
 
-                        if (mapObject.SelectedPin != null)
-                        {
-                            changePinAddres("Easting Northing");
-                        }
                         gridChainageSearch.IsVisible = false;
                         gridLatLongSearch.IsVisible = false;
                         gridPcodeSearch.IsVisible = false;
@@ -1556,17 +1547,16 @@ namespace AlignmentViewer
                         buttonChOffSearch.Opacity = 0.5;
                         buttonLatLongSearch.Opacity = 0.5;
                         buttonPcodeSearch.Opacity = 0.5;
+                        if (mapObject.SelectedPin != null)
+                        {
+                            changePinAddres("Easting Northing");
+                        }
                     };
 
             buttonLatLongSearch.Clicked += (sender, args) =>
                     {
                         //Setup the latitude longitude input boxes
                         setUpLLPin();
-
-                        if (mapObject.SelectedPin != null)
-                        {
-                            changePinAddres("Latitude Longitude");
-                        }
 
                         gridChainageSearch.IsVisible = false;
                         gridENSearch.IsVisible = false;
@@ -1576,17 +1566,16 @@ namespace AlignmentViewer
                         buttonChOffSearch.Opacity = 0.5;
                         buttonENSearch.Opacity = 0.5;
                         buttonPcodeSearch.Opacity = 0.5;
+                        if (mapObject.SelectedPin != null)
+                        {
+                            changePinAddres("Latitude Longitude");
+                        }
                     };
 
             buttonPcodeSearch.Clicked += (sender, args) =>
                     {
                         //Setup the latitude longitude input boxes
                         setUpLLPin();
-
-                        if (mapObject.SelectedPin != null)
-                        {
-                            changePinAddres("Latitude Longitude");
-                        }
 
                         gridChainageSearch.IsVisible = false;
                         gridENSearch.IsVisible = false;
@@ -1596,6 +1585,10 @@ namespace AlignmentViewer
                         buttonChOffSearch.Opacity = 0.5;
                         buttonENSearch.Opacity = 0.5;
                         buttonLatLongSearch.Opacity = 0.5;
+                        if (mapObject.SelectedPin != null)
+                        {
+                            changePinAddres("Latitude Longitude");
+                        }
                     };
 
             buttonExitSearch.Clicked += (sender, args) =>
