@@ -138,6 +138,7 @@ namespace AlignmentViewer
             // mapType is used directly as an index into mapTypeValues. The labels below cover
             // values 0 to 2.
             mapObject.MapType = mapTypeValues[alignmentWorkspace.mapType];
+            selectedMapType = alignmentWorkspace.mapType;
             switch (alignmentWorkspace.mapType)
             {
                 case 0: labelMapType.Text = "Street Map";break;
@@ -240,7 +241,7 @@ namespace AlignmentViewer
             entryDistance.Text = alignmentWorkspace.distance.ToString();
             alignmentWorkspace.vertExag = CrossSettings.Current.GetValueOrDefault("vertExag", 1.0);
             entryVertExag.Text = alignmentWorkspace.vertExag.ToString();
-            alignmentWorkspace.scale = CrossSettings.Current.GetValueOrDefault("scaleEnabled", true);
+            alignmentWorkspace.scale = CrossSettings.Current.GetValueOrDefault("scale", true);
 			if (alignmentWorkspace.scale) { labelCurScale.Text = "Enabled"; }
 			else { labelCurScale.Text = "Disabled"; }
 			alignmentWorkspace.chainageFormat = CrossSettings.Current.GetValueOrDefault("internationalFormat", false);
@@ -249,6 +250,8 @@ namespace AlignmentViewer
 			alignmentWorkspace.countryCode = CrossSettings.Current.GetValueOrDefault("countryCode", "");
             entryCountryCode.Text = alignmentWorkspace.countryCode;
             alignmentWorkspace.scaleBar = CrossSettings.Current.GetValueOrDefault("scaleBar", true);
+			if (alignmentWorkspace.scaleBar) { labelCurScaleBar.Text = "Enabled"; }
+			else { labelCurScaleBar.Text = "Disabled"; }
             alignmentWorkspace.offsetCenter = CrossSettings.Current.GetValueOrDefault("offsetCenter", 0.0);
             entryOffsetCenter.Text = alignmentWorkspace.offsetCenter.ToString();
             alignmentWorkspace.centeredByOffset = CrossSettings.Current.GetValueOrDefault("centeredByOffset", false);
