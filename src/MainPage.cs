@@ -156,6 +156,9 @@ namespace AlignmentViewer
             {
                 labelScale.TextColor = Color.White;
                 frameScale.BackgroundColor = Color.White;
+                frameScaleLeft.BackgroundColor = Color.White;
+                frameScaleRight.BackgroundColor = Color.White;
+                frameScaleCenter.BackgroundColor = Color.White;
             }
             alignmentWorkspace.scrollMap = CrossSettings.Current.GetValueOrDefault("scrollMap", false);
 			if (alignmentWorkspace.scrollMap) { labelScrollMap.Text = "Enabled"; }

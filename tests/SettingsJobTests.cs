@@ -71,6 +71,7 @@ namespace AlignmentViewer.Tests
                 app.Start();
                 Assert.Equal(MapType.Satellite, app.Map.MapType);
                 Assert.Equal("Satellite Map", app.Text("labelMapType"));
+                Assert.Equal(Color.White, app.Get<Frame>("frameScaleLeft").BackgroundColor);
                 Assert.Equal("Disabled", app.Text("labelCrossHair"));
                 Assert.Equal("Enabled", app.Text("labelScrollMap"));
                 Assert.Equal("Disabled", app.Text("labelCurScaleBar"));
