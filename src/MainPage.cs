@@ -138,6 +138,7 @@ namespace AlignmentViewer
             // mapType is used directly as an index into mapTypeValues. The labels below cover
             // values 0 to 2.
             mapObject.MapType = mapTypeValues[alignmentWorkspace.mapType];
+            selectedMapType = alignmentWorkspace.mapType;
             switch (alignmentWorkspace.mapType)
             {
                 case 0: labelMapType.Text = "Street Map";break;
@@ -155,6 +156,9 @@ namespace AlignmentViewer
             {
                 labelScale.TextColor = Color.White;
                 frameScale.BackgroundColor = Color.White;
+                frameScaleLeft.BackgroundColor = Color.White;
+                frameScaleRight.BackgroundColor = Color.White;
+                frameScaleCenter.BackgroundColor = Color.White;
             }
             alignmentWorkspace.scrollMap = CrossSettings.Current.GetValueOrDefault("scrollMap", false);
 			if (alignmentWorkspace.scrollMap) { labelScrollMap.Text = "Enabled"; }
@@ -240,7 +244,7 @@ namespace AlignmentViewer
             entryDistance.Text = alignmentWorkspace.distance.ToString();
             alignmentWorkspace.vertExag = CrossSettings.Current.GetValueOrDefault("vertExag", 1.0);
             entryVertExag.Text = alignmentWorkspace.vertExag.ToString();
-            alignmentWorkspace.scale = CrossSettings.Current.GetValueOrDefault("scaleEnabled", true);
+            alignmentWorkspace.scale = CrossSettings.Current.GetValueOrDefault("scale", true);
 			if (alignmentWorkspace.scale) { labelCurScale.Text = "Enabled"; }
 			else { labelCurScale.Text = "Disabled"; }
 			alignmentWorkspace.chainageFormat = CrossSettings.Current.GetValueOrDefault("internationalFormat", false);
@@ -249,6 +253,8 @@ namespace AlignmentViewer
 			alignmentWorkspace.countryCode = CrossSettings.Current.GetValueOrDefault("countryCode", "");
             entryCountryCode.Text = alignmentWorkspace.countryCode;
             alignmentWorkspace.scaleBar = CrossSettings.Current.GetValueOrDefault("scaleBar", true);
+			if (alignmentWorkspace.scaleBar) { labelCurScaleBar.Text = "Enabled"; }
+			else { labelCurScaleBar.Text = "Disabled"; }
             alignmentWorkspace.offsetCenter = CrossSettings.Current.GetValueOrDefault("offsetCenter", 0.0);
             entryOffsetCenter.Text = alignmentWorkspace.offsetCenter.ToString();
             alignmentWorkspace.centeredByOffset = CrossSettings.Current.GetValueOrDefault("centeredByOffset", false);
