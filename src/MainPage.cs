@@ -84,8 +84,8 @@ namespace AlignmentViewer
         {
             
 			nrgFileRead.reader.listFiles(alignmentWorkspace.datapath + alignmentWorkspace.currentFolder + "/");
-            alignmentWorkspace.currentTransformation = CrossSettings.Current.GetValueOrDefault("currentTransformation", "(Default OSGB36)");
-			if (alignmentWorkspace.currentTransformation == "(Default OSGB36)") { setupTransformation(false); }
+            alignmentWorkspace.currentTransformation = CrossSettings.Current.GetValueOrDefault("currentTransformation", "Default (OSGB36)");
+			if (alignmentWorkspace.currentTransformation == "Default (OSGB36)") { setupTransformation(false); }
 			else
 			{
 				try
@@ -97,8 +97,8 @@ namespace AlignmentViewer
                     // On failure the default is stored back to settings, so the next start does
                     // not retry the transformation that failed.
                     DisplayAlert("Error", "Failed to load transformation: " + alignmentWorkspace.currentTransformation, "Ok");
-					alignmentWorkspace.currentTransformation = "(Default OSGB36)";
-                    CrossSettings.Current.AddOrUpdateValue("currentTransformation", "(Default OSGB36)");
+					alignmentWorkspace.currentTransformation = "Default (OSGB36)";
+                    CrossSettings.Current.AddOrUpdateValue("currentTransformation", "Default (OSGB36)");
 				}
 			}
             alignmentWorkspace.offsetDisplay = CrossSettings.Current.GetValueOrDefault("offsetDisplay", "-/+");
