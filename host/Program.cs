@@ -231,9 +231,26 @@ namespace AlignmentViewer.Host
             return value;
         }
 
-        // A control by its x:Name (the page's name scope), else by a field of the page.
+        // A control by its x:Name (the page's name scope), else by a field of the page; NAME/i/j
+        // goes on to child i of that control, then to its child j (views built in code).
         static object Find(string name)
         {
+            string[] path = name.Split('/');
+            if (path.Length > 1)
+            {
+                object parent = Find(path[0]);
+                foreach (string step in path.Skip(1))
+                {
+                    var children = (parent as IElementController)?.LogicalChildren;
+                    if (children == null || !int.TryParse(step, out int i) || i < 0 || i >= children.Count)
+                    {
+                        Console.WriteLine("no control " + name);
+                        return null;
+                    }
+                    parent = children[i];
+                }
+                return parent;
+            }
             object found = page.FindByName<object>(name);
             if (found == null)
             {
