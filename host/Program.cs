@@ -231,9 +231,25 @@ namespace AlignmentViewer.Host
             return value;
         }
 
-        // A control by its x:Name (the page's name scope), else by a field of the page.
+        // A control by its x:Name (the page's name scope), else by a field of the page; NAME/i/j follows
+        // Children indexes from the named layout (rows built in code, e.g. gridLinesList/1/2).
         static object Find(string name)
         {
+            string[] path = name.Split('/');
+            if (path.Length > 1)
+            {
+                object at = Find(path[0]);
+                foreach (string index in path.Skip(1))
+                {
+                    if (!(at is Layout<View> layout) || !int.TryParse(index, out int i) || i < 0 || i >= layout.Children.Count)
+                    {
+                        Console.WriteLine("no control at " + name);
+                        return null;
+                    }
+                    at = layout.Children[i];
+                }
+                return at;
+            }
             object found = page.FindByName<object>(name);
             if (found == null)
             {
