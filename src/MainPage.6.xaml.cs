@@ -356,14 +356,14 @@ namespace AlignmentViewer
         }
         /// <summary>
         /// Always returns true, which keeps it usable as a repeating timer callback. The rulers are
-        /// only queued when neither is mid-repaint and the scale option is on.
+        /// queued whenever the scale option is on (a ruler paint without data leaves its flag set).
         /// </summary>
         public Boolean redrawCanvas()
         {
             if (gridCrossection.IsVisible)
             {
                 canvasView.InvalidateSurface();
-                if (alignmentWorkspace.scale && !xrepaint && !yrepaint)
+                if (alignmentWorkspace.scale)
                 {
                     xrepaint = true;
                     yrepaint = true;
