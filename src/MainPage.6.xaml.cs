@@ -282,6 +282,9 @@ namespace AlignmentViewer
             canvas.Clear();
             if (isData == true)
             {
+                // Zoom and pan apply to everything drawn below; the rulers use the same pivots.
+                canvas.Scale((float)(scale.scaleX), (float)(scale.scaleY), info.Width / 2, info.Height / 2);
+                canvas.Translate(new SKPoint((float)scale.transX, (float)(scale.transY)));
                 // The pixel position of offset 0 depends on where the section's width range sits.
                 // When all offsets are negative it is at the right edge (w), when the range spans
                 // zero it is |minW|·ppw, and when all are non-negative it is the left edge.
@@ -334,10 +337,6 @@ namespace AlignmentViewer
                         }
                     }
                 }
-                // Scale and translate come after the drawing calls, so they affect only later
-                // drawing on this canvas and not the lines above.
-                canvas.Scale((float)(scale.scaleX), (float)(scale.scaleY), info.Width / 2, info.Height / 2);
-                canvas.Translate(new SKPoint((float)scale.transX, (float)(scale.transY)));
             }
             else
             {
