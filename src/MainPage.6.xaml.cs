@@ -248,6 +248,7 @@ namespace AlignmentViewer
                     else
                     {
                         isData = false;
+                        redrawCanvas();
                     }
                 }
                 #endregion
