@@ -75,13 +75,14 @@ namespace AlignmentViewer
                 }
                 double chainageVal = -999;
 
-                // When the chainage search panel is hidden, the chainage comes from projecting the
-                // map position onto the horizontal alignment. When it is visible, the typed
-                // chainage is used instead. -999 stays the "no chainage" marker if neither path
-                // yields a value.
+                // When the chainage search panel is hidden, the chainage and offset come from
+                // projecting the map position onto the horizontal alignment. When it is visible, the
+                // typed chainage and offset are used instead. -999 stays the "no chainage" marker if
+                // neither path yields a value.
                 if (alignmentWorkspace.Alignments.horizontal.getChainageAndOffset(nrgPoint, ref alignmentVector5) && gridSearchMenu.IsVisible == false)
                 {
                     chainageVal = alignmentVector5.chainage;
+                    curOffset = alignmentVector5.offset;
                 }
                 else if (gridSearchMenu.IsVisible)
                 {

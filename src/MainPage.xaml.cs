@@ -537,6 +537,7 @@ namespace AlignmentViewer
                                     // The map is redrawn under the new transformation right after
                                     // it is set.
                                     updateToNewTransformation();
+                                    labelCurTransformation.Text = pickerTransform.Items[pickerTransform.SelectedIndex];
                                 }
 
                                 else
@@ -1996,7 +1997,8 @@ namespace AlignmentViewer
                 // A pin's Tag is a comma list whose first field is its coordinate type
                 // ("Chainage", "Station", "Meterage", "Easting Northing" or "Latitude Longitude").
                 // For chainage and easting/northing pins the next two fields are the stored
-                // coordinates, for example "Chainage,120.5,3.2". A pin without a Tag throws here.
+                // coordinates, for example "Chainage,120.5,3.2". Any other Tag is edited by the pin's
+                // latitude and longitude. A pin without a Tag throws here.
                 switch (mapObject.SelectedPin.Tag.ToString().Split(',')[0])
                 {
                     //Edit chainage pin
@@ -2119,8 +2121,9 @@ namespace AlignmentViewer
                         buttonCreatePin.Text = "Save";
 
                         break;
-                    //Edit latitude longitude pin
+                    //Edit latitude longitude pin, and any pin whose Tag has no type
                     case "Latitude Longitude":
+                    default:
                         var getPosition = new Position(
                                 mapObject.SelectedPin.Position.Latitude,
                                 mapObject.SelectedPin.Position.Longitude);
@@ -2193,7 +2196,7 @@ namespace AlignmentViewer
                             // On Android this opens turn-by-turn navigation to the map centre, and
                             // on iOS the maps app with it as destination. Other platforms do
                             // nothing.
-                            Device.OpenUri(new Uri(String.Format("google.navigation:q" + mapObject.CameraPosition.Target.Latitude.ToString("0.000000") + "," + mapObject.CameraPosition.Target.Longitude.ToString("0.000000"))));
+                            Device.OpenUri(new Uri(String.Format("google.navigation:q=" + mapObject.CameraPosition.Target.Latitude.ToString("0.000000") + "," + mapObject.CameraPosition.Target.Longitude.ToString("0.000000"))));
                             break;
 
                         case Device.iOS:
@@ -2799,10 +2802,10 @@ namespace AlignmentViewer
                         gridColorPicker.IsVisible = false;
                         gridLinesList.IsVisible = true;
 
-                        // curLineID picks the row being edited. Child 3 of that row is its colour
-                        // button, which takes the hex colour from the picker.
+                        // curLineID picks the row being edited. Child 3 of that row (child 1 of row 0)
+                        // is its colour button, which takes the hex colour from the picker.
                         var grid = listLineGrid[curLineID];
-                        var buttonColor = (grid.Children[3] as Button);
+                        var buttonColor = (grid.Children[curLineID == 0 ? 1 : 3] as Button);
                         buttonColor.BackgroundColor = Color.FromHex(entryHex.Text);
                     };
 
@@ -2865,6 +2868,7 @@ namespace AlignmentViewer
                         {
                             if (pickerFormat.SelectedItem.ToString() == "10000")
                             {
+                                alignmentWorkspace.chainageFormat = false;
                                 //Update map display
                                 if (!gridSearchMenu.IsVisible)
                                 {
@@ -2900,11 +2904,11 @@ namespace AlignmentViewer
                                 }
 
                                 labelCurFormat.Text = "10000";
-                                alignmentWorkspace.chainageFormat = false;
                             }
 
                             else if (pickerFormat.SelectedItem.ToString() == "10+000")
                             {
+                                alignmentWorkspace.chainageFormat = true;
                                 //Update map display
                                 if (!gridSearchMenu.IsVisible)
                                 {
@@ -2940,7 +2944,6 @@ namespace AlignmentViewer
                                 }
 
                                 labelCurFormat.Text = "10+000";
-                                alignmentWorkspace.chainageFormat = true;
                             }
 
                             // The chainage format is stored as a boolean: true means 10+000.

@@ -114,6 +114,9 @@ namespace AlignmentViewer.Tests
                 var ruler = Picture(app, "xScaleCanvasView");
                 Assert.Equal(SKColors.Blue, ruler.GetPixel(380, 20));
                 Assert.Contains(Enumerable.Range(0, 40), y => Dark(Picture(app, "yScaleCanvasView").GetPixel(5, y)));
+                // A fix 6 m left of the road puts the light-blue position marker at offset -6.
+                app.Gps(53.135809, -4.249703);
+                Assert.Equal(SKColors.LightBlue, Picture(app).GetPixel(266, 10));
             }
         }
 
@@ -294,6 +297,11 @@ namespace AlignmentViewer.Tests
                 Assert.Equal("#FF00C8", app.Text("entryHex"));
                 app.Type("entryHex", "#00A0C8");
                 app.Tap("buttonColorSelect");
+                Row(app, 0, 1).SendClicked();
+                app.Tap("buttonMoreColors");
+                app.Type("entryHex", "#808080");
+                app.Tap("buttonColorSelect");
+                Assert.Equal(Color.FromHex("#808080"), Row(app, 0, 1).BackgroundColor);
                 app.Tap("buttonConfirmLine");
                 Assert.Equal("#FF0000", CrossSettings.Current.GetValueOrDefault("LineColorProposed", ""));
                 Assert.Equal("#00A0C8", CrossSettings.Current.GetValueOrDefault("LineColorOGL", ""));

@@ -167,7 +167,7 @@ namespace AlignmentViewer.Tests
                 app.Camera(Lat250, Lng250);
                 app.Tap("buttonPinDropDown");
                 app.Tap("buttonOpenMaps");
-                Assert.Equal("google.navigation:q53.135766,-4.249650", app.Opened.Last());
+                Assert.Equal("google.navigation:q=53.135766,-4.249650", app.Opened.Last());
             }
         }
 
@@ -197,6 +197,14 @@ namespace AlignmentViewer.Tests
                 Assert.Equal(new[] { "P1,kerb|53.136220,-4.247591", "P1,\"\"|53.135763,-4.249647", "P1,\"\"|53.134644,-4.250868" },
                     app.Map.Pins.Select(p => p.Label + "|" + p.Address));
                 Assert.Equal("53.136220", app.Map.Pins[0].Position.Latitude.ToString("0.000000"));
+
+                // Edit opens any pin by its position, and Save replaces it.
+                app.Map.SendPinClicked(app.Map.Pins[0]);
+                app.Tap("buttonEditPin");
+                Assert.Equal(("53.136220", "-4.247591", "Save"), (app.Text("entryPinX"), app.Text("entryPinY"), app.Text("buttonCreatePin")));
+                app.Type("entryPinX", "53.135000");
+                app.Tap("buttonCreatePin");
+                Assert.Equal(new[] { "53.135763", "53.134644", "53.135000" }, app.Map.Pins.Select(p => p.Position.Latitude.ToString("0.000000")));
             }
         }
 

@@ -115,6 +115,7 @@ namespace AlignmentViewer.Tests
                 Assert.Equal(("161", "249550"), (app.Text("labelCh"), app.Text("labelEast")));
                 app.Tap("buttonTransformationPick");
                 app.Pick("pickerTransform", "Default (OSGB36)");
+                Assert.Equal("Default (OSGB36)", app.Text("labelCurTransformation"));
                 Assert.Equal(("250", "249603"), (app.Text("labelCh"), app.Text("labelEast")));
 
                 File.WriteAllText(app.Data + "/NRG/Transformation/Broken.dat", "PHIO=abc\n");

@@ -34,6 +34,7 @@ namespace AlignmentViewer.Tests
                 Assert.Equal("0.01 Right", app.Text("labelOff"));
                 app.Pick("pickerFormat", "10+000");
                 Assert.Equal("10+000", app.Text("labelCurFormat"));
+                Assert.Equal("0+399.98", app.Text("labelCh"));
                 app.Pick("pickerFontSize", "Large");
                 Assert.Equal(25, app.Get<Label>("labelCh").FontSize);
 
