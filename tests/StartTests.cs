@@ -40,6 +40,7 @@ namespace AlignmentViewer.Tests
             using (var app = new AppHarness("No"))
             {
                 Assert.Equal(new[] { "Would you like to view the manual?", "Notice: You can view the manual at any time from the menu" }, app.Dialogs);
+                Assert.Equal("40m", app.Text("labelScale"));
             }
         }
     }

@@ -55,13 +55,14 @@ namespace Xamarin.Forms.GoogleMaps
         public event EventHandler<PinClickedEventArgs> PinClicked;
         public event EventHandler<SelectedPinChangedEventArgs> SelectedPinChanged;
 
-        // The camera move is done at once (no animation) and CameraChanged is raised before this
-        // returns, in the renderer's order: VisibleRegion, CameraPosition, event.
+        // The camera move is done at once (no animation); CameraChanged is raised afterwards on the
+        // main thread, once the map has moved, as the renderer does.
         public void MoveToRegion(MapSpan mapSpan, bool animate = true)
         {
             VisibleRegion = mapSpan;
             CameraPosition = new CameraPosition(mapSpan.Center, ZoomFor(mapSpan));
-            CameraChanged?.Invoke(this, new CameraChangedEventArgs(CameraPosition));
+            var args = new CameraChangedEventArgs(CameraPosition);
+            Device.BeginInvokeOnMainThread(() => CameraChanged?.Invoke(this, args));
         }
 
         // Host: a tap on the pin's marker.
