@@ -537,7 +537,6 @@ namespace AlignmentViewer
                                     // The map is redrawn under the new transformation right after
                                     // it is set.
                                     updateToNewTransformation();
-                                    labelCurTransformation.Text = pickerTransform.Items[pickerTransform.SelectedIndex];
                                 }
 
                                 else
@@ -549,8 +548,9 @@ namespace AlignmentViewer
 
                                     //Update the map to the new changes
                                     updateToNewTransformation();
-                                    labelCurTransformation.Text = pickerTransform.Items[pickerTransform.SelectedIndex];
                                 }
+
+                                labelCurTransformation.Text = pickerTransform.Items[pickerTransform.SelectedIndex];
                             }
 
                             catch
