@@ -134,11 +134,9 @@ namespace AlignmentViewer
 				double suggestedY=(gridMapPanel.Height/2)-(gesture.Height/2)*(gesture.Scale);
 				double calculatedY=Math.Min( ((gridMapPanel.Height/2)-(gesture.Height/2)*(gesture.Scale)),Math.Max(-suggestedY, (lY + (e.TotalY/gesture.Scale) -startLY)));
 				
-				// The position is rounded up and animated over 50 ms. lX/lY are read back straight
-				// after the call, which may happen before the animation has finished.
+				// The position is rounded up and animated over 50 ms. lX/lY keep the translation
+				// at the start of the pan, because TotalX/TotalY count from there.
 				gesture.TranslateTo(Math.Ceiling(calculatedX),Math.Ceiling(calculatedY),50);
-				lX = gesture.TranslationX;
-				lY = gesture.TranslationY;
 				break;
 
 			}
@@ -440,7 +438,7 @@ namespace AlignmentViewer
 				// nothing was removed, because removing an item shifts the later ones down.
 				while (counter <mapObject.Polylines.Count())
 				{
-					if (mapObject.Polylines[counter].Tag.ToString()=="Alignment"){
+					if (mapObject.Polylines[counter].Tag?.ToString()=="Alignment"){
 						mapObject.Polylines.Remove(mapObject.Polylines[counter]);
 					}else{
 						counter=counter+1;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -303,8 +304,8 @@ namespace AlignmentViewer
 
         private void addPin(string name, string note, string x, string y, string tag)
         {
-            double.TryParse(x, out double xCor);
-            double.TryParse(y, out double yCor);
+            double.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out double xCor);
+            double.TryParse(y, NumberStyles.Float, CultureInfo.InvariantCulture, out double yCor);
 
             string pinName = "";
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Xml.Linq;
 using System.Threading.Tasks;
 
@@ -217,7 +218,6 @@ namespace AlignmentViewer
                     DisplayAlert("Error", "Failed to load line files", "Ok");
                     alignmentWorkspace.currentLines = "None Found";
                     Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("currentLines", "None Found"); }
-                loadLines(fileList, true);
                 setupLinesList(fileList);
             }
             string mapLineString = Plugin.Settings.CrossSettings.Current.GetValueOrDefault("mapLineString", "none");
@@ -282,7 +282,8 @@ namespace AlignmentViewer
             }
         }
         /// <summary>
-        /// The XML is parsed on a worker thread. Each pin is added to the map back on the main
+        /// The file is read here, so a missing or malformed file throws to the caller; its
+        /// placemarks are read on a worker thread. Each pin is added to the map back on the main
         /// thread. The label holds a quoted pair, "name","description", with an empty pair of
         /// quotes when an element is absent.
         /// </summary>
@@ -293,11 +294,12 @@ namespace AlignmentViewer
                 refreshUI();
                 return;
             });
+            XNamespace nm = "http://www.opengis.net/kml/2.2";
+
+            XDocument xmlDKml = XDocument.Load(@filename);
             Task.Run(() =>
             {
-                XNamespace nm = "http://www.opengis.net/kml/2.2";
-
-                XDocument xmlDKml = XDocument.Load(@filename);
+                bool failed = false;
                 foreach (XElement element in xmlDKml.Descendants(nm + "Placemark"))
                 {
                     try
@@ -325,13 +327,12 @@ namespace AlignmentViewer
                             {
                                 // KML writes coordinates as longitude,latitude,altitude. Position
                                 // takes latitude first, hence the swapped indices. The third value
-                                // is kept as the pin's Tag, so a coordinate without altitude
-                                // throws here and goes to the catch.
+                                // is kept as the pin's Tag; KML may leave it out, and then it is 0.
                                 String[] splitCoords = element.Element(nm + "Point").Element(nm + "coordinates").Value.Split(',');
-                                Position position = new Position(Convert.ToDouble(splitCoords[1]), Convert.ToDouble(splitCoords[0]));
+                                Position position = new Position(Convert.ToDouble(splitCoords[1], CultureInfo.InvariantCulture), Convert.ToDouble(splitCoords[0], CultureInfo.InvariantCulture));
                                 pin.Position = position;
                                 pin.Address = "";
-                                pin.Tag = splitCoords[2];
+                                pin.Tag = splitCoords.Length > 2 ? splitCoords[2] : "0";
                                 pin.Flat = true;
                             }
                             Device.BeginInvokeOnMainThread(() => {
@@ -344,8 +345,13 @@ namespace AlignmentViewer
                     }
                     catch
                     {
-                        DisplayAlert("Error", "Failed to load the pin file", "Ok");
+                        failed = true;
                     }
+                }
+                // One alert for the file, shown from the main thread.
+                if (failed)
+                {
+                    Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", "Failed to load the pin file", "Ok"));
                 }
                 return;
             }
@@ -554,7 +560,7 @@ namespace AlignmentViewer
                     double.TryParse(entryOff.Text, out Off);
                 }
                 // Throws when the chainage lies outside the alignment or none is loaded. The catch
-                // uses currentFolder to choose which message to show.
+                // uses currentAlignment to choose which message to show.
                 nrgVector2 vec = alignmentWorkspace.Alignments.horizontal.CoordsAtChAndOffset(Ch, Off);
                 KeyValuePair<double, double> geo = alignmentWorkspace.helper.LatLongAltFromENL(vec.X, vec.Y, 0.0, 0.0, 0.0, 0.0, alignmentWorkspace.transformation);
                 Position position = new Position(geo.Key, geo.Value);
@@ -570,7 +576,7 @@ namespace AlignmentViewer
             catch
             {
                 
-                if(alignmentWorkspace.currentFolder==null)
+                if(alignmentWorkspace.currentAlignment==null || alignmentWorkspace.currentAlignment=="None Found" || alignmentWorkspace.currentAlignment=="None Selected")
                 {
                     DisplayAlert("Error", "You have not selected an Alignment String", "Ok");
                 }

@@ -269,13 +269,13 @@ namespace AlignmentViewer
             SKImageInfo info = e.Info;
             SKCanvas canvas = e.Surface.Canvas;
 
-            SKPaint sKPaint = new SKPaint()
+            using SKPaint sKPaint = new SKPaint()
             {
                 Style = SKPaintStyle.Stroke,
                 Color = SKColors.Black,
                 StrokeWidth = 2 / (float)scale.scaleX
             };
-            SKPaint chainageLine = new SKPaint()
+            using SKPaint chainageLine = new SKPaint()
             {
                 Style = SKPaintStyle.Stroke,
                 Color = SKColors.LightBlue,
@@ -342,7 +342,7 @@ namespace AlignmentViewer
             }
             else
             {
-                SKPaint tsKPaint = new SKPaint
+                using SKPaint tsKPaint = new SKPaint
                 {
                     TextSize = 20.0f * App.density,
                     Color = SKColors.Black,
@@ -390,7 +390,7 @@ namespace AlignmentViewer
                 canvas.Translate(new SKPoint((float)scale.transX, 0));
 
 
-                SKPaint sKPaint = new SKPaint()
+                using SKPaint sKPaint = new SKPaint()
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = SKColors.Black,
@@ -398,28 +398,28 @@ namespace AlignmentViewer
                     StrokeCap = SKStrokeCap.Square
                 };
 
-                SKPaint sKPaint2 = new SKPaint()
+                using SKPaint sKPaint2 = new SKPaint()
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = SKColors.Blue,
                     StrokeWidth = 5 / (float)scale.scaleX
                 };
 
-                SKPaint sKPaint3 = new SKPaint()
+                using SKPaint sKPaint3 = new SKPaint()
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = SKColors.Black,
                     StrokeWidth = 1 / (float)scale.scaleX
                 };
 
-                SKPaint sKPaint4 = new SKPaint()
+                using SKPaint sKPaint4 = new SKPaint()
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = SKColors.LightBlue,
                     StrokeWidth = 1 / (float)scale.scaleX
                 };
 
-                SKPaint textSize = new SKPaint
+                using SKPaint textSize = new SKPaint
                 {
                     TextSize = 7.5f * App.density,
                     Color = SKColors.Black,
@@ -430,7 +430,7 @@ namespace AlignmentViewer
                 };
 
 
-                SKPaint sKPaint1 = new SKPaint()
+                using SKPaint sKPaint1 = new SKPaint()
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = SKColors.LightGray,

@@ -32,7 +32,7 @@ namespace AlignmentViewer
 
                 
 
-                var paintScale = new SKPaint
+                using var paintScale = new SKPaint
                 {
                     Style = SKPaintStyle.Fill,
                     Color = SKColors.Black,
@@ -40,14 +40,14 @@ namespace AlignmentViewer
                     StrokeCap = SKStrokeCap.Round
                 };
 
-                var paintScaleLines = new SKPaint
+                using var paintScaleLines = new SKPaint
                 {
                     Style = SKPaintStyle.Fill,
                     Color = SKColors.Black,
                     StrokeWidth = 1f / (float)scale.scaleY
                 };
 
-                var paintText = new SKPaint
+                using var paintText = new SKPaint
                 {
                     TextSize = 7.5f * App.density/ (float)(scale.scaleY),
                     Color = SKColors.Black,
@@ -56,14 +56,14 @@ namespace AlignmentViewer
                     TextScaleX = 1* (float)scale.scaleY
                 };
 
-                var paintBaseLine= new SKPaint
+                using var paintBaseLine= new SKPaint
                 {
                     Style = SKPaintStyle.Fill,
                     Color = SKColors.Red,
                     StrokeWidth = 1f / (float)scale.scaleY
                 };
 
-                var paintGrayBorder = new SKPaint
+                using var paintGrayBorder = new SKPaint
                 {
                     Style = SKPaintStyle.Fill,
                     Color = SKColors.LightGray,
@@ -154,7 +154,7 @@ namespace AlignmentViewer
                     var segmentLength = crossSection.h / 2 - crossSection.hd * exag * crossSection.ppw / 2;
                     var maxSegmentDif = setSegmentScale(Math.Abs(crossSection.minH));
                     var maxDifference = (float)(maxSegmentDif - Math.Abs(crossSection.minH));
-                    var extraSpace = (Math.Abs(crossSection.minH) - Math.Abs(crossSection.maxH) * crossSection.ppw + maxDifference * -1 * crossSection.ppw)*exag;
+                    var extraSpace = ((Math.Abs(crossSection.minH) - Math.Abs(crossSection.maxH)) * crossSection.ppw + maxDifference * crossSection.ppw)*exag;
                     var segmentHeight = (float)(crossSection.ppw * segmentSetter * exag);
                     for (var p = 0; p <= segment; p++)
                     {
@@ -195,8 +195,8 @@ namespace AlignmentViewer
                         canvas.DrawLine(0f, ((segmentLength + extraSpace) - (segmentHeight * (segment + 1))), (numLinesStart), ((segmentLength + extraSpace) - (segmentHeight * (segment + 1))), paintScale); //Last main line at the top
                         canvas.DrawLine(0f, ((segmentLength + extraSpace) + (segmentHeight * (segment + 1))), (numLinesStart), ((segmentLength + extraSpace) + (segmentHeight * (segment + 1))), paintScale); //Last main line at the bottom
                         canvas.DrawText(maxSegmentDif + "", labelStart, (segmentLength + extraSpace) + scaleLabelOffset, paintText); 
-                        canvas.DrawText((maxSegmentDif + (segmentSetter * (segment + 1))) + "", labelStart, (float)((segmentLength + extraSpace) - segmentHeight * (segment + 1) + scaleLabelOffset), paintText); //Top pos label
-                        canvas.DrawText((maxSegmentDif + (segmentSetter * (-(segment + 1)))) + "", labelStart, (float)((segmentLength + extraSpace) + segmentHeight * (segment + 1) + scaleLabelOffset), paintText); //bottom neg label
+                        canvas.DrawText((maxSegmentDif + (segmentSetter * (-(segment + 1)))) + "", labelStart, (float)((segmentLength + extraSpace) - segmentHeight * (segment + 1) + scaleLabelOffset), paintText); //Top pos label
+                        canvas.DrawText((maxSegmentDif + (segmentSetter * (segment + 1))) + "", labelStart, (float)((segmentLength + extraSpace) + segmentHeight * (segment + 1) + scaleLabelOffset), paintText); //bottom neg label
                     canvas.DrawLine(yScaleCanvasView.CanvasSize.Width - 1, (float)((segmentLength + extraSpace) + segmentHeight * (segment + 1)), yScaleCanvasView.CanvasSize.Width - 1, (float)((segmentLength + extraSpace) - segmentHeight * (segment + 1)), paintGrayBorder);
 
                     yrepaint = false;
@@ -358,7 +358,7 @@ namespace AlignmentViewer
             }
             else if (lowValueY < 0 && maxValueY < 0)
             {
-                heightDif = Math.Abs(lowValueY) + Math.Abs(maxValueY);
+                heightDif = Math.Abs(lowValueY) - Math.Abs(maxValueY);
             }
             else if (lowValueY >= 0)
             {

@@ -391,6 +391,8 @@ namespace AlignmentViewer
         {
             if (gridEditPinPanel.IsVisible)
             {
+                try
+                {
                 switch (labelCurPinType.Text)
                 {
                     case ("Easting Northing"):
@@ -424,6 +426,12 @@ namespace AlignmentViewer
                         //nothing
                         break;
                 }
+                }
+                catch (FormatException)
+                {
+                    // A field that is not a number is left as typed, and so is the pin type.
+                    return;
+                }
                 // The pin type label takes the display name for chainage, so later switches match
                 // one of the Station, Meterage or Chainage cases.
                 labelCurPinType.Text = alignmentWorkspace.internationalDisplay;
@@ -445,6 +453,8 @@ namespace AlignmentViewer
         {
             if (gridEditPinPanel.IsVisible)
             {
+                try
+                {
                 switch (labelCurPinType.Text)
                 {
                     case ("Station"):
@@ -500,6 +510,12 @@ namespace AlignmentViewer
                         break;
 
                 }
+                }
+                catch (FormatException)
+                {
+                    // A field that is not a number is left as typed, and so is the pin type.
+                    return;
+                }
                 titlePinX.Text = "Easting";
                 titlePinY.Text = "Northing";
                 labelCurPinType.Text = "Easting Northing";
@@ -516,6 +532,8 @@ namespace AlignmentViewer
         {
             if (gridEditPinPanel.IsVisible)
             {
+                try
+                {
                 switch (labelCurPinType.Text)
                 {
                     case ("Station"):
@@ -567,6 +585,12 @@ namespace AlignmentViewer
                         entryPinX.Text = LL2.Key.ToString("0.000000");
                         entryPinY.Text = LL2.Value.ToString("0.000000");
                         break;
+                }
+                }
+                catch (FormatException)
+                {
+                    // A field that is not a number is left as typed, and so is the pin type.
+                    return;
                 }
                 titlePinX.Text = "Latitude";
                 titlePinY.Text = "Longitude";

@@ -2,6 +2,7 @@ using Plugin.Geolocator;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
 using System.Xml.XPath;
@@ -102,7 +103,7 @@ namespace AlignmentViewer
             foreach (var item in input)
             {
                 string[] items = item.Split(',');
-                KeyValuePair<double, double> latLon = alignmentWorkspace.helper.LatLongAltFromENL(Convert.ToDouble(items[1]), Convert.ToDouble(items[2]), 0, 0, 0, 0, alignmentWorkspace.transformation);
+                KeyValuePair<double, double> latLon = alignmentWorkspace.helper.LatLongAltFromENL(Convert.ToDouble(items[1], CultureInfo.InvariantCulture), Convert.ToDouble(items[2], CultureInfo.InvariantCulture), 0, 0, 0, 0, alignmentWorkspace.transformation);
                 Pin pin = new Pin
                 {
                     Label = items[0] + "," + items[4],

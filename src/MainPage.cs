@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -357,7 +358,7 @@ namespace AlignmentViewer
                         float width;
                         // A width element that exists but does not parse leaves width at 0, not 1.
                         // Only a missing element reaches the catch and gets width 1.
-                        float.TryParse(styleElement.Element(kml + "LineStyle").Element(kml + "width").Value, out width);
+                        float.TryParse(styleElement.Element(kml + "LineStyle").Element(kml + "width").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out width);
                         style.width = width;
                     }
                     catch
@@ -376,9 +377,9 @@ namespace AlignmentViewer
                         {
                             dataTypes.Line line = new dataTypes.Line();
                             List<dataTypes.Coord> coords = new List<dataTypes.Coord>();
-                            // Line breaks and tabs are removed, so only single spaces separate
-                            // points. Points split by a newline alone are joined into one token.
-                            string coordinates = placemark.Element(kml + "LineString").Element(kml + "coordinates").Value.Replace("\r\n", "").Replace("\r", "").Replace("\n", "").Replace("\t", "");
+                            // Line breaks and tabs are turned into spaces, so points split by
+                            // any white space become separate tokens.
+                            string coordinates = placemark.Element(kml + "LineString").Element(kml + "coordinates").Value.Replace("\r\n", " ").Replace("\r", " ").Replace("\n", " ").Replace("\t", " ");
                             foreach (string point in coordinates.Split(' '))
                             {
                                 try
@@ -389,9 +390,9 @@ namespace AlignmentViewer
                                     // from repeated spaces are dropped the same way.
                                     string[] values = point.Split(',');
                                     double longitude, latitude, elevation;
-                                    double.TryParse(values[0], out longitude);
-                                    double.TryParse(values[1], out latitude);
-                                    double.TryParse(values[2], out elevation);
+                                    double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out longitude);
+                                    double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out latitude);
+                                    double.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out elevation);
                                     // KML lists longitude first, then latitude and elevation.
                                     // Coord.x takes the latitude and y takes the longitude.
                                     coord.x = latitude;

@@ -714,7 +714,7 @@ namespace AlignmentViewer
                                 // polylines tagged "Alignment" survive.
                                 while (i < mapObject.Polylines.Count)
                                 {
-                                    if (mapObject.Polylines[i].Tag.ToString() != "Alignment")
+                                    if (mapObject.Polylines[i].Tag?.ToString() != "Alignment")
                                     {
                                         mapObject.Polylines.Remove(mapObject.Polylines[i]);
                                     }
@@ -1984,8 +1984,6 @@ namespace AlignmentViewer
 
             buttonEditPin.Clicked += async (sender, args) =>
             {
-                // Editing lowers the pin counter, because saving the edit creates the pin again.
-                currentPinId--;
                 gridPinButtonPanel.IsVisible = true;
                 buttonFile.IsVisible = false;
                 buttonNRGIcon.IsVisible = false;
@@ -2001,8 +1999,10 @@ namespace AlignmentViewer
                 // latitude and longitude. A pin without a Tag throws here.
                 switch (mapObject.SelectedPin.Tag.ToString().Split(',')[0])
                 {
-                    //Edit chainage pin
+                    //Edit chainage, station or meterage pin
                     case "Chainage":
+                    case "Station":
+                    case "Meterage":
                         var getCh = mapObject.SelectedPin.Tag.ToString().Split(',');
                         alignmentWorkspace.internationalDisplay = "Chainage";
                         // Editing a chainage pin switches the display back to "Chainage" so its
@@ -2018,7 +2018,6 @@ namespace AlignmentViewer
                                                                             0, 0, 0,
                                                                             alignmentWorkspace.transformation);
 
-                        currentPinId--;
                         pickerLines.SelectedIndex = -1;
                         labelCurLines.Text = "None Selected";
                         entryPinID.Text =
@@ -2093,7 +2092,6 @@ namespace AlignmentViewer
                             v1.offset = 0;
                         }
 
-                        currentPinId--;
                         pickerLines.SelectedIndex = -1;
                         labelCurLines.Text = "None Selected";
 
@@ -2128,10 +2126,18 @@ namespace AlignmentViewer
                                 mapObject.SelectedPin.Position.Latitude,
                                 mapObject.SelectedPin.Position.Longitude);
 
-                        var postCode = await App.PostCodeSearch.getPostCode(mapObject.SelectedPin.Position.Latitude, mapObject.SelectedPin.Position.Longitude);
-                        labelPinPostcode.Text = postCode;
-                        labelLandPinPostcode.Text = postCode;
-                        currentPinId--;
+                        // As with the postcode button, a failed lookup is shown as an alert and the
+                        // edit goes on.
+                        try
+                        {
+                            var postCode = await App.PostCodeSearch.getPostCode(mapObject.SelectedPin.Position.Latitude, mapObject.SelectedPin.Position.Longitude);
+                            labelPinPostcode.Text = postCode;
+                            labelLandPinPostcode.Text = postCode;
+                        }
+                        catch (Exception)
+                        {
+                            DisplayAlert("Error", "Failed to retrieve postcode", "Ok");
+                        }
                         pickerLines.SelectedIndex = -1;
                         labelCurLines.Text = "None Selected";
 
@@ -3059,6 +3065,7 @@ namespace AlignmentViewer
 
                         if (!double.TryParse(entryVertExag.Text, out vertTemp))
                         {
+                            vertTemp = 1;
                             entryVertExag.Text = vertTemp.ToString();
                         }
 
@@ -3164,6 +3171,7 @@ namespace AlignmentViewer
                 if (!double.TryParse(entryElevation.Text, out elevationDist))
                 {
                     DisplayAlert("Notice", "That distance was not recognised", "Ok");
+                    elevationDist = 1;
                     entryElevation.Text = "1";
                     alignmentWorkspace.elevationDistance = elevationDist;
                     CrossSettings.Current.AddOrUpdateValue("elevationSegment", elevationDist);

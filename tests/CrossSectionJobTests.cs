@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Plugin.Settings;
 using SkiaSharp;
@@ -21,12 +24,19 @@ namespace AlignmentViewer.Tests
         const double Lat = 53.13576589, Lng = -4.24964961;   // CH 250, offset 0
 
         // The sample project, a fix on the road, OGL and Proposed ticked for the cross-section and
-        // confirmed, then a fix more than a second after start (the canDraw timer).
-        static AppHarness Section()
+        // confirmed, then a fix more than a second after start (the canDraw timer). levelShift
+        // moves every level of both files.
+        static AppHarness Section(double levelShift = 0)
         {
             var app = AppHarness.WithSampleProject();
             app.Gps(Lat, Lng);
             app.Tap("buttonLinesPick");
+            foreach (var file in new[] { "OGL.kml", "Proposed.kml" })
+            {
+                var path = Path.Combine(app.Data, "NRG", "Sample Project", file);
+                File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), @",(\d+\.\d+)(?=[ <])",
+                    m => "," + (double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) + levelShift).ToString(CultureInfo.InvariantCulture)));
+            }
             Row(app, 1, 2).SendClicked();
             Row(app, 2, 2).SendClicked();
             app.Tap("buttonConfirmLine");
@@ -121,6 +131,22 @@ namespace AlignmentViewer.Tests
         }
 
         [Fact]
+        public void LevelsAllBelowZeroDrawTheSameSectionAndRuler()
+        {
+            List<int> centre, ticks;
+            using (var app = Section())
+            {
+                centre = Ink(Picture(app), 380);
+                ticks = Ink(Picture(app, "yScaleCanvasView"), 15);
+            }
+            using (var app = Section(-100))
+            {
+                Assert.Equal(centre, Ink(Picture(app), 380));
+                Assert.Equal(ticks, Ink(Picture(app, "yScaleCanvasView"), 15));
+            }
+        }
+
+        [Fact]
         public void WithoutCrossingLinesTheSectionSaysNoDataToShow()
         {
             using (var app = AppHarness.WithSampleProject())
@@ -167,9 +193,10 @@ namespace AlignmentViewer.Tests
                 var centre = Ink(Picture(app), 380);
                 Near(3 * 42, centre[1] - centre[0], 4);
                 app.Type("entryVertExag", "abc");
-                Assert.Equal("0", app.Text("entryVertExag"));
-                Assert.Equal(0.0, CrossSettings.Current.GetValueOrDefault("vertExag", 1.0));
-                Assert.Single(Ink(Picture(app), 380));
+                Assert.Equal("1", app.Text("entryVertExag"));
+                Assert.Equal(1.0, CrossSettings.Current.GetValueOrDefault("vertExag", 0.0));
+                centre = Ink(Picture(app), 380);
+                Near(42, centre[1] - centre[0]);
             }
         }
 
@@ -266,7 +293,7 @@ namespace AlignmentViewer.Tests
                 app.Type("entryElevation", "five");
                 Assert.Equal("Notice: That distance was not recognised", app.Dialogs.Last());
                 Assert.Equal("1", app.Text("entryElevation"));
-                Assert.Equal(0.0, CrossSettings.Current.GetValueOrDefault("elevationSegment", 1.0));
+                Assert.Equal(1.0, CrossSettings.Current.GetValueOrDefault("elevationSegment", 0.0));
                 app.Tap("buttonCrossSectionElevation");
                 Assert.Equal("This feature is not available in the demo, would you like to upgrade?", app.Dialogs.Last());
             }

@@ -182,6 +182,11 @@ namespace AlignmentViewer.Tests
                 app.Tap("buttonPlacePin");
                 Assert.Equal("Chainage", app.Text("labelCurPinType"));
                 Assert.Equal("249.9981", app.Text("entryPinX"));
+                // A field that is not a number is not converted when the type changes.
+                app.Type("entryPinX", "abc");
+                app.Tap("buttonEN");
+                Assert.Equal(("Chainage", "abc"), (app.Text("labelCurPinType"), app.Text("entryPinX")));
+                app.Tap("buttonChOff");
                 app.Type("entryPinX", "400");
                 app.Type("entryPinY", "5");
                 app.Type("entryPinID", "P1");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Plugin.Settings;
@@ -153,6 +154,20 @@ namespace AlignmentViewer.Tests
                 Assert.Equal(new Position(53.13575407, -4.24944188), app.Map.Pins[1].Position);
                 Assert.Equal("OGL.kml", app.Text("labelCurPins"));
                 Assert.False(app.Get<Grid>("gridFileContent").IsVisible);
+
+                // A point without altitude gets level 0; unreadable points are left out with one
+                // alert, and an unreadable file gives it too.
+                app.Tap("buttonPinsPick");
+                app.Dialogs.Clear();
+                var proposed = Path.Combine(app.Data, "NRG", "Sample Project", "Proposed.kml");
+                File.WriteAllText(proposed, File.ReadAllText(proposed).Replace("53.13464401,22.500", "53.13464401").Replace("-4.24906017,53.13604819", "x,y").Replace("-4.24612487,53.13639276", "x,y"));
+                app.Pick("pickerPins", "Proposed.kml");
+                Assert.Equal("0", app.Map.Pins.Single().Tag);
+                Assert.Equal("Error: Failed to load the pin file", app.Dialogs.Single());
+                app.Tap("buttonPinsPick");
+                File.WriteAllText(Path.Combine(app.Data, "NRG", "Sample Project", "OGL.kml"), "<kml>");
+                app.Pick("pickerPins", "OGL.kml");
+                Assert.Equal(2, app.Dialogs.Count);
             }
         }
 
@@ -169,6 +184,30 @@ namespace AlignmentViewer.Tests
                 Assert.Equal("Multiple Selected", app.Text("labelCurLines"));
                 Assert.Equal("OGL,Proposed,", Setting("mapLineString"));
                 Assert.Equal("OGL,", Setting("crossLineString"));
+            }
+        }
+
+        [Fact]
+        public void KmlLinesWithPointsOnSeparateLinesAreReadInACommaDecimalLocale()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var app = AppHarness.WithSampleProject())
+                {
+                    app.Tap("buttonLinesPick");
+                    var ogl = Path.Combine(app.Data, "NRG", "Sample Project", "OGL.kml");
+                    File.WriteAllText(ogl, File.ReadAllText(ogl).Replace(" -4.", "\n-4."));
+                    TapRow(app, 1, 1);
+                    app.Tap("buttonConfirmLine");
+                    var first = KmlLines(app)[0];
+                    Assert.Equal((56, new Position(53.13393694, -4.25183760)), (first.Positions.Count, first.Positions[0]));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
@@ -220,6 +259,12 @@ namespace AlignmentViewer.Tests
                 var ogl = (Grid)app.Get<StackLayout>("gridLinesList").Children[1];
                 Assert.Equal(("checkMarkSmall.png", "checkMarkSmall.png"),
                     ((string)((Button)ogl.Children[1]).Image, (string)((Button)ogl.Children[2]).Image));
+
+                // A saved line file that no longer loads is reported once.
+                CrossSettings.Current.AddOrUpdateValue("currentLines", "Gone.kml");
+                app.Dialogs.Clear();
+                app.Start("Yes");
+                Assert.Equal("Error: Failed to load the selected file", app.Dialogs.Single(d => d.StartsWith("Error")));
 
                 app.Start("No");
                 Assert.Equal("None Selected", app.Text("labelCurProject"));

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Plugin.Settings;
@@ -173,6 +174,15 @@ namespace AlignmentViewer.Tests
                 Assert.Equal(app.Text("labelEast"), app.Text("labelLandEast"));
                 app.Tap("gridLandscapeEN");
                 Assert.NotEqual(1, en.Scale);
+                // A drag reports its running total several times and ends where the finger ends.
+                var drag = en.GestureRecognizers.OfType<PanGestureRecognizer>().Single();
+                drag.SendPanStarted(en, 1);
+                foreach (double x in new[] { 5, 10, 20 })
+                {
+                    drag.SendPan(en, x, 0, 1);
+                    app.Run();
+                }
+                Assert.Equal(Math.Ceiling(20 / en.Scale), en.TranslationX);
                 app.Tap("buttonLandscapeFile");
                 Assert.True(app.Get<Grid>("gridFileContent").IsVisible);
                 Assert.Same(gridMain, app.Get<Grid>("gridFileContent").Parent);
