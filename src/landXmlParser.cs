@@ -36,11 +36,13 @@ namespace AlignmentViewer
 
 
         /// <summary>
-        /// A file path takes precedence over document text. Missing files or XML that fails to
-        /// parse return quietly without building any alignments.
+        /// A file path takes precedence over document text. Missing files, XML that fails to
+        /// parse or an alignment that fails to read return quietly without building any alignments.
         /// </summary>
         public void LoadLandXmlFile(string xmlFileToParse = "", string xmlDocumentString = "")
         {
+            _numAlignments = -1;
+            _numNrgAlignments = 0;
             if (xmlFileToParse.Length > 0)
                 _theXmlFile = xmlFileToParse;
             if (xmlDocumentString.Length > 0)
@@ -239,6 +241,7 @@ namespace AlignmentViewer
             }
             catch (Exception)
             {
+                _numAlignments = -1;
             }
         }
 
@@ -289,10 +292,11 @@ namespace AlignmentViewer
                 lxHzElement = new LandXml_HzElement();
                 // The extra element is placed at the end point of the last geometry element, so
                 // the final coordinates exist as a vertex.
-                lxHzElement = alXml.hzElems[alXml.numHzElements - 1];  // grab the last element and use the endEast and endNorth
+                if (alXml.numHzElements > 0)
+                    lxHzElement = alXml.hzElems[alXml.numHzElements - 1];  // grab the last element and use the endEast and endNorth
 
                 hElem = new HorizontalElement();
-                // A zero-length last element gets no closing vertex.
+                // A zero-length last element, or none at all, gets no closing vertex.
                 if (lxHzElement.HzLength > 0.0)
                 {
                     hElem.East = lxHzElement.EndEast;
@@ -333,7 +337,7 @@ namespace AlignmentViewer
                     nrgVector2 centrePosn = new nrgVector2();
                     // The bearing is sampled 0.001 before the final chainage so that the position
                     // still falls on the preceding element.
-                    alm.Coords(alm.elements.Last().Chainage - 0.001, alm.elements[alm.elements.Count() - 2], alm.elements[alm.elements.Count() - 3], alm.elements.Last(),
+                    alm.Coords(alm.elements.Last().Chainage - 0.001, alm.elements[alm.elements.Count() - 2], alm.elements.Count() > 2 ? alm.elements[alm.elements.Count() - 3] : null, alm.elements.Last(),
                         ref centrePosn, ref brg, ref inc, ref dirOfCurve);
 
                     alm.elements.Last().BrgOrigin = brg;

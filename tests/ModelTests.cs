@@ -154,6 +154,32 @@ namespace AlignmentViewer.Tests
             }
         }
 
+        // One alignment with the given attributes, plan geometry and profile elements.
+        string landXml(string name, string attributes, string geometry, string profile = "")
+        {
+            return write(name, "<LandXML xmlns=\"http://www.landxml.org/schema/LandXML-1.2\"><Alignments><Alignment " + attributes + ">" + geometry +
+                "<Profile><ProfAlign>" + profile + "</ProfAlign></Profile></Alignment></Alignments></LandXML>");
+        }
+
+        [Fact]
+        public void LandXmlLoadsOneLineOrNoPlanAgainAndBuildsNothingFromABadAlignment()
+        {
+            string line = "<CoordGeom><Line length=\"141.4213562\"><Start>0 0</Start><End>100 100</End></Line></CoordGeom>";
+            var parser = new LandXmlParser();
+            parser.LoadLandXmlFile(landXml("line.xml", "name=\"A\" staStart=\"0\"", line));
+            var h = parser.GetNrgAlignment(0).horizontal;
+            Assert.Equal(2, h.elements.Count);
+            Assert.Equal(Math.PI / 4, h.elements[1].BrgOrigin, 6);
+            // The same parser again, on a profile with no plan geometry.
+            parser.LoadLandXmlFile(landXml("profile.xml", "name=\"B\" staStart=\"0\"", "", "<PVI>0 10</PVI><PVI>100 12</PVI>"));
+            Assert.Equal(1, parser.GetNrgAlignmentCount);
+            Assert.Empty(parser.GetNrgAlignment(0).horizontal.elements);
+            Assert.Equal(2, parser.GetNrgAlignment(0).vertical.elements.Count);
+            // staStart, which an alignment must have, missing.
+            parser.LoadLandXmlFile(landXml("nostart.xml", "name=\"C\"", line));
+            Assert.Equal(0, parser.GetNrgAlignmentCount);
+        }
+
         [Fact]
         public void TransformationsProjectAsTheOrdnanceSurveyExampleAndRoundTrip()
         {
