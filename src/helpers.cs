@@ -214,8 +214,8 @@ namespace AlignmentViewer
                         if (switchCodeList[i].Contains("TR")) { pEditCode = ""; }
                         if (switchCodeList[i].Contains("TX")) { pEditCode = ""; }
                         if (switchCodeList[i].Contains("TY")) { pEditCode = ""; }
-                        if (switchCodeList[i][0].Equals('-')) { pEditCode = "-"; }
-                        if (switchCodeList[i][0].Equals('+')) { pEditCode = "-"; }
+                        if (switchCodeList[i].StartsWith("-", StringComparison.Ordinal)) { pEditCode = "-"; }
+                        if (switchCodeList[i].StartsWith("+", StringComparison.Ordinal)) { pEditCode = "+"; }
                         if (pEditCode.Length > 0)
                         {
                             listCodeSwitch.Add(new codeSwitch

@@ -134,8 +134,8 @@ namespace AlignmentViewer
 							if (codeGroup[x].Contains("TR")) switchString = "";
 							if (codeGroup[x].Contains("TX")) switchString = "";
 							if (codeGroup[x].Contains("TY")) switchString = "";
-							if (codeGroup[x][0].Equals('-')) switchString = "-";
-							if (codeGroup[x][0].Equals('+')) switchString = "-";
+							if (codeGroup[x].StartsWith("-", StringComparison.Ordinal)) switchString = "-";
+							if (codeGroup[x].StartsWith("+", StringComparison.Ordinal)) switchString = "+";
 
 							// Segments that match nothing are dropped, so the returned switch list
 							// can be shorter than the number of "/" segments.

@@ -84,6 +84,16 @@ namespace AlignmentViewer.Tests
         }
 
         [Fact]
+        public void FieldCodesKeepThePlusSwitchAndSkipEmptySwitches()
+        {
+            foreach (var import in new Func<string, List<fieldCode>>[] { helpers.importFieldCodeStringToList, workspace.dataTypes.importFieldCodeStringToList })
+            {
+                var codes = import("KB/+ TR/- KB/ST/ KB/CL//RGB1");
+                Assert.Equal(new[] { "+", "-", "ST", "CL RGB1" }, codes.Select(c => string.Join(" ", c.codeSwitchList.Select(s => s.code))));
+            }
+        }
+
+        [Fact]
         public void ChainageAndOffsetRoundTripOnEveryElementAndFailOffTheEnds()
         {
             var h = loadRoad().horizontal;
