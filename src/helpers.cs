@@ -3179,15 +3179,15 @@ namespace AlignmentViewer
         }
 
         /// <summary>
-        /// Inverse of ENLFromLatLongAlt: the site scale and shift are applied first, then grid goes
-        /// to the local ellipsoid, through the reverse Helmert shift, and back to WGS84. Only
-        /// latitude and longitude are returned.
+        /// Inverse of ENLFromLatLongAlt: the site shift is added back and the sum multiplied by the
+        /// site scale first, then grid goes to the local ellipsoid, through the reverse Helmert
+        /// shift, and back to WGS84. Only latitude and longitude are returned.
         /// </summary>
         public KeyValuePair<double, double> LatLongAltFromENL(double est, double nrth, double lev, double lat, double lng, double alt, transformationSettings ts)
         {
 
-            est = (est * ts.siteScale) + ts.siteShiftE;
-            nrth =  (nrth * ts.siteScale) + ts.siteShiftN;
+            est = (est + ts.siteShiftE) * ts.siteScale;
+            nrth =  (nrth + ts.siteShiftN) * ts.siteScale;
             double X, Y, Z;
             double latRad = E_N_to_Lat(est, nrth, ts.P_A, ts.P_B, ts.P_EO, ts.P_NO, ts.P_FO, (ts.PHIO * 180 / Math.PI), (ts.LAMO * 180 / Math.PI));
             double lngRad = E_N_to_Long(est, nrth, ts.P_A, ts.P_B, ts.P_EO, ts.P_NO, ts.P_FO, (ts.PHIO * 180 / Math.PI), (ts.LAMO * 180 / Math.PI));

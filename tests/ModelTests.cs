@@ -218,6 +218,11 @@ namespace AlignmentViewer.Tests
                 Assert.Equal(53.135436, back.Key, 7);
                 Assert.Equal(-4.250162, back.Value, 7);
             }
+            // A shift of 10 km: the inverse adds it back before the scale.
+            site.siteShiftE = 10000;
+            var far = h.ENLFromLatLongAlt(53.135436, -4.250162, 0, 0, 0, 0, site);
+            Assert.Equal(53.135436, h.LatLongAltFromENL(far.Key, far.Value, 0, 0, 0, 0, site).Key, 7);
+            Assert.Equal(-4.250162, h.LatLongAltFromENL(far.Key, far.Value, 0, 0, 0, 0, site).Value, 7);
         }
     }
 }
