@@ -178,12 +178,14 @@ namespace AlignmentViewer
 
                             var hzLines = from qa in aTraverse.Elements(nm + "CoordGeom").Descendants(nm + "Line")
                                           select qa;
+                            var hzIrregularLines = from qa in aTraverse.Elements(nm + "CoordGeom").Descendants(nm + "IrregularLine")
+                                                   select qa;
                             var hzSpirals = from qa in aTraverse.Elements(nm + "CoordGeom").Descendants(nm + "Spiral")
                                             select qa;
                             var hzCurves = from qa in aTraverse.Elements(nm + "CoordGeom").Descendants(nm + "Curve")
                                            select qa;
 
-                            thisAlignment.numHzElements = hzLines.Count() + hzSpirals.Count() + hzCurves.Count();
+                            thisAlignment.numHzElements = hzLines.Count() + hzIrregularLines.Count() + hzSpirals.Count() + hzCurves.Count();
 
                             if (aTraverse.Attributes("staStart").Any())
                                 objHasCh = true;
@@ -261,7 +263,7 @@ namespace AlignmentViewer
                 alm = new horizontalAlignment();
                 avm = new verticalAlignment();
                 // Indexing relies on numHzElements matching the number of extracted elements. Both
-                // count Line, Spiral and Curve under CoordGeom.
+                // count Line, IrregularLine, Spiral and Curve under CoordGeom.
                 for (int hzNum = 0; hzNum < alXml.numHzElements; hzNum++)
                 {
                     lxHzElement = new LandXml_HzElement();
@@ -365,7 +367,7 @@ namespace AlignmentViewer
                 {
                     double thisTan = Math.Asin((vertEle.EleLevel - nrgVertEles.elements.Last().Level) / 
                         (vertEle.EleChainage - nrgVertEles.elements.Last().Chainage));
-                    double nextTan = thisTan - vertEle.EleLength / vertEle.EleRadius;
+                    double nextTan = thisTan + vertEle.EleLength / vertEle.EleRadius;
                     // Half the deflection is L/(2R). For example, L=100 and R=5000 give 0.01 rad
                     // and a tangent length of 5000·tan(0.01) ≈ 50.0017.
                     double tanAngle = vertEle.EleLength / vertEle.EleRadius / 2.0; // gets the angle in the tangent triangle of the curve(tanAngle above dec axis)

@@ -191,6 +191,23 @@ namespace AlignmentViewer.Tests
         }
 
         [Fact]
+        public void LandXmlKeepsTheElementAfterAnIrregularLineAndTurnsASagCurveUp()
+        {
+            var parser = new LandXmlParser();
+            parser.LoadLandXmlFile(landXml("road.xml", "name=\"A\" staStart=\"0\"",
+                "<CoordGeom><IrregularLine><Start>0 0</Start><End>100 0</End><PntList2D>0 0 50 0 100 0</PntList2D></IrregularLine>" +
+                "<Line length=\"100\"><Start>100 0</Start><End>200 0</End></Line></CoordGeom>",
+                "<PVI>0 12</PVI><CircCurve length=\"100\" radius=\"5000\">200 10</CircCurve><PVI>400 12</PVI>"));
+            var a = parser.GetNrgAlignment(0);
+            Assert.Equal(3, a.horizontal.elements.Count);
+            Assert.Equal(200, a.horizontal.elements[2].North);
+            // -1% in, +1% out: the curve ends as high as it starts.
+            Assert.Equal(5000, a.vertical.elements[1].Radius);
+            Assert.Equal(10.5, a.vertical.elements[1].Level, 3);
+            Assert.Equal(10.5, a.vertical.elements[2].Level, 3);
+        }
+
+        [Fact]
         public void TransformationsProjectAsTheOrdnanceSurveyExampleAndRoundTrip()
         {
             var al = new alignment();
