@@ -91,9 +91,9 @@ namespace AlignmentViewer
         }
 
         /// <summary>
-        /// Parses numbers that use D or F as the exponent letter. Every minus sign is turned into a
-        /// zero and the whole value is negated once at the end. A string that fails to parse
-        /// returns 0.
+        /// Parses numbers that use D or F as the exponent letter. A leading minus sign is taken off
+        /// and the value negated once at the end; the exponent keeps its own sign. A string that
+        /// fails to parse returns 0.
         /// </summary>
         public static double convertMXNumberToDouble(string stringNumber)
         {
@@ -102,10 +102,10 @@ namespace AlignmentViewer
             string editString = stringNumber;
 
             // -1.1234582000D-01
-            if (editString.Contains("-"))
+            if (editString.StartsWith("-", StringComparison.Ordinal))
             {
-                // fix for doubles like E-2
-                editString = editString.Replace("-", "0");
+                // only the number's sign: an exponent like E-2 keeps its minus
+                editString = editString.Substring(1);
                 // xamarin cant convert "0" or -0
                 negative = true;
             }
@@ -113,8 +113,7 @@ namespace AlignmentViewer
             editString = editString.Replace("+", "");
             editString = editString.Replace('D', 'E');
             editString = editString.Replace('F', 'E');
-            // Removes the zero left where a '-' followed the exponent letter. This applies to the
-            // first zero after E, so an exponent written E0x loses its leading zero.
+            // Removes the first zero after E, so an exponent written E0x loses its leading zero.
             editString = editString.Replace("E0", "E");
 
             Double.TryParse(editString,
@@ -1467,7 +1466,7 @@ namespace AlignmentViewer
             double scalar = (XScalar / normalX + YScalar / normalY) / 2 * normalZ;  // average of the X and Y scalars
             double fromZValue = pt1.Z;
             scalar = scalar * dist3d;
-            double levelAlongLine = fromZValue - (scalar * Math.Sign(ab.Z));
+            double levelAlongLine = fromZValue + scalar;
             return levelAlongLine;
         }
 
@@ -1611,10 +1610,9 @@ namespace AlignmentViewer
             // Get delta and check if the lines are parallel
             double delta = A1 * B2 - A2 * B1;
 
-            // Only a determinant of at least tol returns a point. A negative determinant returns
-            // the null point just like a parallel pair does, so the result depends on the
-            // direction of the two lines.
-            if (delta < tol)
+            // Only a determinant of at least tol in size returns a point, whichever way the two
+            // lines run; a smaller one is taken as parallel and returns the null point.
+            if (Math.Abs(delta) < tol)
             {
                 return new nrgVector3 { X = nullPointValue, Y = nullPointValue, Z = nullPointValue };
             }

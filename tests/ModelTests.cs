@@ -94,6 +94,26 @@ namespace AlignmentViewer.Tests
         }
 
         [Fact]
+        public void ExponentNumbersRisingLevelsAndCrossingLinesComeOutRight()
+        {
+            Assert.Equal(0.015, helpers.convertMXNumberToDouble("1.5D-02"), 12);
+            Assert.Equal(-0.11234582, helpers.convertMXNumberToDouble("-1.1234582000D-01"), 12);
+            Assert.Equal(-250, helpers.convertMXNumberToDouble("-2.5D+02"), 12);
+            // Halfway along a line rising from 10 to 20.
+            Assert.Equal(15, helpers.getLevelFromLineKnownPoints(new nrgVertex { X = 0, Y = 0, Z = 10 }, new nrgVertex { X = 10, Y = 20, Z = 20 }, new nrgVector3(5, 10, 0)), 9);
+            // Two diagonals crossing at (5, 5), the second taken either way.
+            var a = new nrgVector3(0, 0, 0);
+            var b = new nrgVector3(10, 10, 0);
+            var c = new nrgVertex { X = 0, Y = 10 };
+            var d = new nrgVertex { X = 10, Y = 0 };
+            foreach (var cross in new[] { helpers.LineIntersectionPoint(a, b, c, d, 1e-9), helpers.LineIntersectionPoint(a, b, d, c, 1e-9) })
+            {
+                Assert.Equal(5, cross.X, 9);
+                Assert.Equal(5, cross.Y, 9);
+            }
+        }
+
+        [Fact]
         public void ChainageAndOffsetRoundTripOnEveryElementAndFailOffTheEnds()
         {
             var h = loadRoad().horizontal;
