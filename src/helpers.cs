@@ -2727,9 +2727,9 @@ namespace AlignmentViewer
                 if (nextChstart == 0)
                 {
                     // With no following element, the spiral length comes from RL = R·L, so L = |rl
-                    // / R|. If RadiusStart was reset to 0 just above, this divides by zero and
-                    // gives infinity.
-                    length = Math.Abs(rl / RadiusStart);
+                    // / R|. A spiral starting at its origin (RadiusStart reset to 0 just above)
+                    // takes R at its curved end, the element's radius.
+                    length = Math.Abs(rl / (RadiusStart == 0 ? radius : RadiusStart));
                 }
                 else
                 {

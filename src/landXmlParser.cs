@@ -604,9 +604,9 @@ namespace AlignmentViewer
 
             if (section.Value.ToString().Length > 0)
             {
-                // Newlines are removed rather than turned into spaces, so chainage and level must
-                // be separated by spaces or tabs.
-                string[] coordinates = section.Value.Replace("\n", "").Replace("\t", " ").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                // Newlines and tabs are turned into spaces, so chainage and level may be on
+                // separate lines.
+                string[] coordinates = section.Value.Replace("\n", " ").Replace("\t", " ").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 double.TryParse(coordinates[0], out EleChainage);  // Chainage is first
                 double.TryParse(coordinates[1], out EleLevel);
