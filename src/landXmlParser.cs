@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using static AlignmentViewer.helpers;
 using static AlignmentViewer.workspace.dataTypes;
 using System.Collections.Generic;
+using System.Globalization;
 using alignments;
 using nrgFileRead;
 
@@ -191,7 +192,7 @@ namespace AlignmentViewer
                                 objHasCh = true;
                             // staStart is read whether or not it was found above, so an alignment
                             // without it fails conversion and the catch below stops parsing.
-                            chOrigin = Convert.ToDouble(aTraverse.Attribute("staStart").Value);
+                            chOrigin = Convert.ToDouble(aTraverse.Attribute("staStart").Value, CultureInfo.InvariantCulture);
 
                             // Descendants visits nested children such as Start and End as well.
                             // ExtractElement returns false for anything that is not Line,
@@ -487,7 +488,7 @@ namespace AlignmentViewer
 
             if (section.Attribute("staStart") != null)
             {
-                StartChainage = Convert.ToDouble(section.Attribute("staStart").Value);
+                StartChainage = Convert.ToDouble(section.Attribute("staStart").Value, CultureInfo.InvariantCulture);
                 objectHasCh = true;
             }
 
@@ -497,9 +498,9 @@ namespace AlignmentViewer
                 EndBearing = ParseAngle(angleFormat, section.Attribute("dirEnd").Value);
 
             if (section.Attribute("radius") != null)
-                double.TryParse(section.Attribute("radius").Value, out StartRadius);
+                double.TryParse(section.Attribute("radius").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out StartRadius);
             else if (section.Attribute("radiusStart") != null)
-                double.TryParse(section.Attribute("radiusStart").Value, out StartRadius);
+                double.TryParse(section.Attribute("radiusStart").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out StartRadius);
 
             // A counter-clockwise curve is stored with a negative radius, and a clockwise one
             // keeps the parsed sign.
@@ -507,7 +508,7 @@ namespace AlignmentViewer
                 StartRadius = -Math.Abs(StartRadius);
 
             if (section.Attribute("length") != null)
-                HzLength = Convert.ToDouble(section.Attribute("length").Value);
+                HzLength = Convert.ToDouble(section.Attribute("length").Value, CultureInfo.InvariantCulture);
 
 
             if (section.HasElements)
@@ -521,13 +522,13 @@ namespace AlignmentViewer
                     if (elem2.Name == (nmSpace + "Start"))
                     {
                         // LandXML points are written northing first and easting second.
-                        StartEast = Convert.ToDouble(coordinates[1]);   // Easting is second, so needs to be in index 1
-                        StartNorth = Convert.ToDouble(coordinates[0]);  // Northing is first, so needs to be in index 0
+                        StartEast = Convert.ToDouble(coordinates[1], CultureInfo.InvariantCulture);   // Easting is second, so needs to be in index 1
+                        StartNorth = Convert.ToDouble(coordinates[0], CultureInfo.InvariantCulture);  // Northing is first, so needs to be in index 0
                     }
                     else if (elem2.Name == (nmSpace + "End"))  // Easting is second, so needs to be in index 1
                     {
-                        EndEast = Convert.ToDouble(coordinates[1]);
-                        EndNorth = Convert.ToDouble(coordinates[0]);
+                        EndEast = Convert.ToDouble(coordinates[1], CultureInfo.InvariantCulture);
+                        EndNorth = Convert.ToDouble(coordinates[0], CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -541,7 +542,7 @@ namespace AlignmentViewer
         private double ParseAngle(int angleFormat, string angle)
         {
             double dd = 0.0, mm = 0.0, ss = 0.0;
-            double newAngle = Convert.ToDouble(angle);
+            double newAngle = Convert.ToDouble(angle, CultureInfo.InvariantCulture);
             double resultAngle = 0.0;
 
             switch (angleFormat)
@@ -585,15 +586,15 @@ namespace AlignmentViewer
             {
                 EleType = 1;
                 if (section.Attribute("radius") != null)
-                    double.TryParse(section.Attribute("radius").Value, out EleRadius);
+                    double.TryParse(section.Attribute("radius").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out EleRadius);
                 if (section.Attribute("length") != null)
-                    double.TryParse(section.Attribute("length").Value, out EleLength);
+                    double.TryParse(section.Attribute("length").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out EleLength);
             }
             else if (section.Name == (nmSpace + "ParaCurve"))
             {
                 EleType = 2;
                 if (section.Attribute("length") != null)
-                    double.TryParse(section.Attribute("length").Value, out EleLength);
+                    double.TryParse(section.Attribute("length").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out EleLength);
             }
             else if (section.Name == (nmSpace + "PVI"))
             {
@@ -608,8 +609,8 @@ namespace AlignmentViewer
                 // separate lines.
                 string[] coordinates = section.Value.Replace("\n", " ").Replace("\t", " ").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
-                double.TryParse(coordinates[0], out EleChainage);  // Chainage is first
-                double.TryParse(coordinates[1], out EleLevel);
+                double.TryParse(coordinates[0], NumberStyles.Float, CultureInfo.InvariantCulture, out EleChainage);  // Chainage is first
+                double.TryParse(coordinates[1], NumberStyles.Float, CultureInfo.InvariantCulture, out EleLevel);
 
             }
             return true;

@@ -228,6 +228,27 @@ namespace AlignmentViewer.Tests
         }
 
         [Fact]
+        public void LandXmlReadsPointDecimalsOnADecimalCommaDevice()
+        {
+            var parser = new LandXmlParser();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                parser.LoadLandXmlFile(landXml("de.xml", "name=\"A\" staStart=\"0.5\"",
+                    "<CoordGeom><Line length=\"100.5\"><Start>0.5 0</Start><End>101 0</End></Line></CoordGeom>", "<PVI>0.5 10.25</PVI><PVI>101 12.5</PVI>"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            var a = parser.GetNrgAlignment(0);
+            Assert.Equal(new[] { 0.5, 101 }, a.horizontal.elements.Select(e => e.Chainage));
+            Assert.Equal(new[] { 0.5, 101 }, a.horizontal.elements.Select(e => e.North));
+            Assert.Equal(new[] { 10.25, 12.5 }, a.vertical.elements.Select(e => e.Level));
+        }
+
+        [Fact]
         public void TransformationsProjectAsTheOrdnanceSurveyExampleAndRoundTrip()
         {
             var al = new alignment();
