@@ -91,9 +91,9 @@ namespace AlignmentViewer
         }
 
         /// <summary>
-        /// Parses numbers that use D or F as the exponent letter. Every minus sign is turned into a
-        /// zero and the whole value is negated once at the end. A string that fails to parse
-        /// returns 0.
+        /// Parses numbers that use D or F as the exponent letter. A leading minus sign is taken off
+        /// and the value negated once at the end; the exponent keeps its own sign. A string that
+        /// fails to parse returns 0.
         /// </summary>
         public static double convertMXNumberToDouble(string stringNumber)
         {
@@ -102,10 +102,10 @@ namespace AlignmentViewer
             string editString = stringNumber;
 
             // -1.1234582000D-01
-            if (editString.Contains("-"))
+            if (editString.StartsWith("-", StringComparison.Ordinal))
             {
-                // fix for doubles like E-2
-                editString = editString.Replace("-", "0");
+                // only the number's sign: an exponent like E-2 keeps its minus
+                editString = editString.Substring(1);
                 // xamarin cant convert "0" or -0
                 negative = true;
             }
@@ -113,8 +113,7 @@ namespace AlignmentViewer
             editString = editString.Replace("+", "");
             editString = editString.Replace('D', 'E');
             editString = editString.Replace('F', 'E');
-            // Removes the zero left where a '-' followed the exponent letter. This applies to the
-            // first zero after E, so an exponent written E0x loses its leading zero.
+            // Removes the first zero after E, so an exponent written E0x loses its leading zero.
             editString = editString.Replace("E0", "E");
 
             Double.TryParse(editString,
@@ -214,8 +213,8 @@ namespace AlignmentViewer
                         if (switchCodeList[i].Contains("TR")) { pEditCode = ""; }
                         if (switchCodeList[i].Contains("TX")) { pEditCode = ""; }
                         if (switchCodeList[i].Contains("TY")) { pEditCode = ""; }
-                        if (switchCodeList[i][0].Equals('-')) { pEditCode = "-"; }
-                        if (switchCodeList[i][0].Equals('+')) { pEditCode = "-"; }
+                        if (switchCodeList[i].StartsWith("-", StringComparison.Ordinal)) { pEditCode = "-"; }
+                        if (switchCodeList[i].StartsWith("+", StringComparison.Ordinal)) { pEditCode = "+"; }
                         if (pEditCode.Length > 0)
                         {
                             listCodeSwitch.Add(new codeSwitch
@@ -1467,7 +1466,7 @@ namespace AlignmentViewer
             double scalar = (XScalar / normalX + YScalar / normalY) / 2 * normalZ;  // average of the X and Y scalars
             double fromZValue = pt1.Z;
             scalar = scalar * dist3d;
-            double levelAlongLine = fromZValue - (scalar * Math.Sign(ab.Z));
+            double levelAlongLine = fromZValue + scalar;
             return levelAlongLine;
         }
 
@@ -1611,10 +1610,9 @@ namespace AlignmentViewer
             // Get delta and check if the lines are parallel
             double delta = A1 * B2 - A2 * B1;
 
-            // Only a determinant of at least tol returns a point. A negative determinant returns
-            // the null point just like a parallel pair does, so the result depends on the
-            // direction of the two lines.
-            if (delta < tol)
+            // Only a determinant of at least tol in size returns a point, whichever way the two
+            // lines run; a smaller one is taken as parallel and returns the null point.
+            if (Math.Abs(delta) < tol)
             {
                 return new nrgVector3 { X = nullPointValue, Y = nullPointValue, Z = nullPointValue };
             }
@@ -2729,9 +2727,9 @@ namespace AlignmentViewer
                 if (nextChstart == 0)
                 {
                     // With no following element, the spiral length comes from RL = R·L, so L = |rl
-                    // / R|. If RadiusStart was reset to 0 just above, this divides by zero and
-                    // gives infinity.
-                    length = Math.Abs(rl / RadiusStart);
+                    // / R|. A spiral starting at its origin (RadiusStart reset to 0 just above)
+                    // takes R at its curved end, the element's radius.
+                    length = Math.Abs(rl / (RadiusStart == 0 ? radius : RadiusStart));
                 }
                 else
                 {
@@ -3179,15 +3177,15 @@ namespace AlignmentViewer
         }
 
         /// <summary>
-        /// Inverse of ENLFromLatLongAlt: the site scale and shift are applied first, then grid goes
-        /// to the local ellipsoid, through the reverse Helmert shift, and back to WGS84. Only
-        /// latitude and longitude are returned.
+        /// Inverse of ENLFromLatLongAlt: the site shift is added back and the sum multiplied by the
+        /// site scale first, then grid goes to the local ellipsoid, through the reverse Helmert
+        /// shift, and back to WGS84. Only latitude and longitude are returned.
         /// </summary>
         public KeyValuePair<double, double> LatLongAltFromENL(double est, double nrth, double lev, double lat, double lng, double alt, transformationSettings ts)
         {
 
-            est = (est * ts.siteScale) + ts.siteShiftE;
-            nrth =  (nrth * ts.siteScale) + ts.siteShiftN;
+            est = (est + ts.siteShiftE) * ts.siteScale;
+            nrth =  (nrth + ts.siteShiftN) * ts.siteScale;
             double X, Y, Z;
             double latRad = E_N_to_Lat(est, nrth, ts.P_A, ts.P_B, ts.P_EO, ts.P_NO, ts.P_FO, (ts.PHIO * 180 / Math.PI), (ts.LAMO * 180 / Math.PI));
             double lngRad = E_N_to_Long(est, nrth, ts.P_A, ts.P_B, ts.P_EO, ts.P_NO, ts.P_FO, (ts.PHIO * 180 / Math.PI), (ts.LAMO * 180 / Math.PI));

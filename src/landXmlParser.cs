@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using static AlignmentViewer.helpers;
 using static AlignmentViewer.workspace.dataTypes;
 using System.Collections.Generic;
+using System.Globalization;
 using alignments;
 using nrgFileRead;
 
@@ -36,11 +37,13 @@ namespace AlignmentViewer
 
 
         /// <summary>
-        /// A file path takes precedence over document text. Missing files or XML that fails to
-        /// parse return quietly without building any alignments.
+        /// A file path takes precedence over document text. Missing files, XML that fails to
+        /// parse or an alignment that fails to read return quietly without building any alignments.
         /// </summary>
         public void LoadLandXmlFile(string xmlFileToParse = "", string xmlDocumentString = "")
         {
+            _numAlignments = -1;
+            _numNrgAlignments = 0;
             if (xmlFileToParse.Length > 0)
                 _theXmlFile = xmlFileToParse;
             if (xmlDocumentString.Length > 0)
@@ -176,18 +179,20 @@ namespace AlignmentViewer
 
                             var hzLines = from qa in aTraverse.Elements(nm + "CoordGeom").Descendants(nm + "Line")
                                           select qa;
+                            var hzIrregularLines = from qa in aTraverse.Elements(nm + "CoordGeom").Descendants(nm + "IrregularLine")
+                                                   select qa;
                             var hzSpirals = from qa in aTraverse.Elements(nm + "CoordGeom").Descendants(nm + "Spiral")
                                             select qa;
                             var hzCurves = from qa in aTraverse.Elements(nm + "CoordGeom").Descendants(nm + "Curve")
                                            select qa;
 
-                            thisAlignment.numHzElements = hzLines.Count() + hzSpirals.Count() + hzCurves.Count();
+                            thisAlignment.numHzElements = hzLines.Count() + hzIrregularLines.Count() + hzSpirals.Count() + hzCurves.Count();
 
                             if (aTraverse.Attributes("staStart").Any())
                                 objHasCh = true;
                             // staStart is read whether or not it was found above, so an alignment
                             // without it fails conversion and the catch below stops parsing.
-                            chOrigin = Convert.ToDouble(aTraverse.Attribute("staStart").Value);
+                            chOrigin = Convert.ToDouble(aTraverse.Attribute("staStart").Value, CultureInfo.InvariantCulture);
 
                             // Descendants visits nested children such as Start and End as well.
                             // ExtractElement returns false for anything that is not Line,
@@ -239,6 +244,7 @@ namespace AlignmentViewer
             }
             catch (Exception)
             {
+                _numAlignments = -1;
             }
         }
 
@@ -258,7 +264,7 @@ namespace AlignmentViewer
                 alm = new horizontalAlignment();
                 avm = new verticalAlignment();
                 // Indexing relies on numHzElements matching the number of extracted elements. Both
-                // count Line, Spiral and Curve under CoordGeom.
+                // count Line, IrregularLine, Spiral and Curve under CoordGeom.
                 for (int hzNum = 0; hzNum < alXml.numHzElements; hzNum++)
                 {
                     lxHzElement = new LandXml_HzElement();
@@ -289,10 +295,11 @@ namespace AlignmentViewer
                 lxHzElement = new LandXml_HzElement();
                 // The extra element is placed at the end point of the last geometry element, so
                 // the final coordinates exist as a vertex.
-                lxHzElement = alXml.hzElems[alXml.numHzElements - 1];  // grab the last element and use the endEast and endNorth
+                if (alXml.numHzElements > 0)
+                    lxHzElement = alXml.hzElems[alXml.numHzElements - 1];  // grab the last element and use the endEast and endNorth
 
                 hElem = new HorizontalElement();
-                // A zero-length last element gets no closing vertex.
+                // A zero-length last element, or none at all, gets no closing vertex.
                 if (lxHzElement.HzLength > 0.0)
                 {
                     hElem.East = lxHzElement.EndEast;
@@ -333,7 +340,7 @@ namespace AlignmentViewer
                     nrgVector2 centrePosn = new nrgVector2();
                     // The bearing is sampled 0.001 before the final chainage so that the position
                     // still falls on the preceding element.
-                    alm.Coords(alm.elements.Last().Chainage - 0.001, alm.elements[alm.elements.Count() - 2], alm.elements[alm.elements.Count() - 3], alm.elements.Last(),
+                    alm.Coords(alm.elements.Last().Chainage - 0.001, alm.elements[alm.elements.Count() - 2], alm.elements.Count() > 2 ? alm.elements[alm.elements.Count() - 3] : null, alm.elements.Last(),
                         ref centrePosn, ref brg, ref inc, ref dirOfCurve);
 
                     alm.elements.Last().BrgOrigin = brg;
@@ -361,7 +368,7 @@ namespace AlignmentViewer
                 {
                     double thisTan = Math.Asin((vertEle.EleLevel - nrgVertEles.elements.Last().Level) / 
                         (vertEle.EleChainage - nrgVertEles.elements.Last().Chainage));
-                    double nextTan = thisTan - vertEle.EleLength / vertEle.EleRadius;
+                    double nextTan = thisTan + vertEle.EleLength / vertEle.EleRadius;
                     // Half the deflection is L/(2R). For example, L=100 and R=5000 give 0.01 rad
                     // and a tangent length of 5000·tan(0.01) ≈ 50.0017.
                     double tanAngle = vertEle.EleLength / vertEle.EleRadius / 2.0; // gets the angle in the tangent triangle of the curve(tanAngle above dec axis)
@@ -481,7 +488,7 @@ namespace AlignmentViewer
 
             if (section.Attribute("staStart") != null)
             {
-                StartChainage = Convert.ToDouble(section.Attribute("staStart").Value);
+                StartChainage = Convert.ToDouble(section.Attribute("staStart").Value, CultureInfo.InvariantCulture);
                 objectHasCh = true;
             }
 
@@ -491,9 +498,9 @@ namespace AlignmentViewer
                 EndBearing = ParseAngle(angleFormat, section.Attribute("dirEnd").Value);
 
             if (section.Attribute("radius") != null)
-                double.TryParse(section.Attribute("radius").Value, out StartRadius);
+                double.TryParse(section.Attribute("radius").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out StartRadius);
             else if (section.Attribute("radiusStart") != null)
-                double.TryParse(section.Attribute("radiusStart").Value, out StartRadius);
+                double.TryParse(section.Attribute("radiusStart").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out StartRadius);
 
             // A counter-clockwise curve is stored with a negative radius, and a clockwise one
             // keeps the parsed sign.
@@ -501,7 +508,7 @@ namespace AlignmentViewer
                 StartRadius = -Math.Abs(StartRadius);
 
             if (section.Attribute("length") != null)
-                HzLength = Convert.ToDouble(section.Attribute("length").Value);
+                HzLength = Convert.ToDouble(section.Attribute("length").Value, CultureInfo.InvariantCulture);
 
 
             if (section.HasElements)
@@ -515,13 +522,13 @@ namespace AlignmentViewer
                     if (elem2.Name == (nmSpace + "Start"))
                     {
                         // LandXML points are written northing first and easting second.
-                        StartEast = Convert.ToDouble(coordinates[1]);   // Easting is second, so needs to be in index 1
-                        StartNorth = Convert.ToDouble(coordinates[0]);  // Northing is first, so needs to be in index 0
+                        StartEast = Convert.ToDouble(coordinates[1], CultureInfo.InvariantCulture);   // Easting is second, so needs to be in index 1
+                        StartNorth = Convert.ToDouble(coordinates[0], CultureInfo.InvariantCulture);  // Northing is first, so needs to be in index 0
                     }
                     else if (elem2.Name == (nmSpace + "End"))  // Easting is second, so needs to be in index 1
                     {
-                        EndEast = Convert.ToDouble(coordinates[1]);
-                        EndNorth = Convert.ToDouble(coordinates[0]);
+                        EndEast = Convert.ToDouble(coordinates[1], CultureInfo.InvariantCulture);
+                        EndNorth = Convert.ToDouble(coordinates[0], CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -535,7 +542,7 @@ namespace AlignmentViewer
         private double ParseAngle(int angleFormat, string angle)
         {
             double dd = 0.0, mm = 0.0, ss = 0.0;
-            double newAngle = Convert.ToDouble(angle);
+            double newAngle = Convert.ToDouble(angle, CultureInfo.InvariantCulture);
             double resultAngle = 0.0;
 
             switch (angleFormat)
@@ -579,15 +586,15 @@ namespace AlignmentViewer
             {
                 EleType = 1;
                 if (section.Attribute("radius") != null)
-                    double.TryParse(section.Attribute("radius").Value, out EleRadius);
+                    double.TryParse(section.Attribute("radius").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out EleRadius);
                 if (section.Attribute("length") != null)
-                    double.TryParse(section.Attribute("length").Value, out EleLength);
+                    double.TryParse(section.Attribute("length").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out EleLength);
             }
             else if (section.Name == (nmSpace + "ParaCurve"))
             {
                 EleType = 2;
                 if (section.Attribute("length") != null)
-                    double.TryParse(section.Attribute("length").Value, out EleLength);
+                    double.TryParse(section.Attribute("length").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out EleLength);
             }
             else if (section.Name == (nmSpace + "PVI"))
             {
@@ -598,12 +605,12 @@ namespace AlignmentViewer
 
             if (section.Value.ToString().Length > 0)
             {
-                // Newlines are removed rather than turned into spaces, so chainage and level must
-                // be separated by spaces or tabs.
-                string[] coordinates = section.Value.Replace("\n", "").Replace("\t", " ").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                // Newlines and tabs are turned into spaces, so chainage and level may be on
+                // separate lines.
+                string[] coordinates = section.Value.Replace("\n", " ").Replace("\t", " ").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
-                double.TryParse(coordinates[0], out EleChainage);  // Chainage is first
-                double.TryParse(coordinates[1], out EleLevel);
+                double.TryParse(coordinates[0], NumberStyles.Float, CultureInfo.InvariantCulture, out EleChainage);  // Chainage is first
+                double.TryParse(coordinates[1], NumberStyles.Float, CultureInfo.InvariantCulture, out EleLevel);
 
             }
             return true;

@@ -84,6 +84,36 @@ namespace AlignmentViewer.Tests
         }
 
         [Fact]
+        public void FieldCodesKeepThePlusSwitchAndSkipEmptySwitches()
+        {
+            foreach (var import in new Func<string, List<fieldCode>>[] { helpers.importFieldCodeStringToList, workspace.dataTypes.importFieldCodeStringToList })
+            {
+                var codes = import("KB/+ TR/- KB/ST/ KB/CL//RGB1");
+                Assert.Equal(new[] { "+", "-", "ST", "CL RGB1" }, codes.Select(c => string.Join(" ", c.codeSwitchList.Select(s => s.code))));
+            }
+        }
+
+        [Fact]
+        public void ExponentNumbersRisingLevelsAndCrossingLinesComeOutRight()
+        {
+            Assert.Equal(0.015, helpers.convertMXNumberToDouble("1.5D-02"), 12);
+            Assert.Equal(-0.11234582, helpers.convertMXNumberToDouble("-1.1234582000D-01"), 12);
+            Assert.Equal(-250, helpers.convertMXNumberToDouble("-2.5D+02"), 12);
+            // Halfway along a line rising from 10 to 20.
+            Assert.Equal(15, helpers.getLevelFromLineKnownPoints(new nrgVertex { X = 0, Y = 0, Z = 10 }, new nrgVertex { X = 10, Y = 20, Z = 20 }, new nrgVector3(5, 10, 0)), 9);
+            // Two diagonals crossing at (5, 5), the second taken either way.
+            var a = new nrgVector3(0, 0, 0);
+            var b = new nrgVector3(10, 10, 0);
+            var c = new nrgVertex { X = 0, Y = 10 };
+            var d = new nrgVertex { X = 10, Y = 0 };
+            foreach (var cross in new[] { helpers.LineIntersectionPoint(a, b, c, d, 1e-9), helpers.LineIntersectionPoint(a, b, d, c, 1e-9) })
+            {
+                Assert.Equal(5, cross.X, 9);
+                Assert.Equal(5, cross.Y, 9);
+            }
+        }
+
+        [Fact]
         public void ChainageAndOffsetRoundTripOnEveryElementAndFailOffTheEnds()
         {
             var h = loadRoad().horizontal;
@@ -154,6 +184,70 @@ namespace AlignmentViewer.Tests
             }
         }
 
+        // One alignment with the given attributes, plan geometry and profile elements.
+        string landXml(string name, string attributes, string geometry, string profile = "")
+        {
+            return write(name, "<LandXML xmlns=\"http://www.landxml.org/schema/LandXML-1.2\"><Alignments><Alignment " + attributes + ">" + geometry +
+                "<Profile><ProfAlign>" + profile + "</ProfAlign></Profile></Alignment></Alignments></LandXML>");
+        }
+
+        [Fact]
+        public void LandXmlLoadsOneLineOrNoPlanAgainAndBuildsNothingFromABadAlignment()
+        {
+            string line = "<CoordGeom><Line length=\"141.4213562\"><Start>0 0</Start><End>100 100</End></Line></CoordGeom>";
+            var parser = new LandXmlParser();
+            parser.LoadLandXmlFile(landXml("line.xml", "name=\"A\" staStart=\"0\"", line));
+            var h = parser.GetNrgAlignment(0).horizontal;
+            Assert.Equal(2, h.elements.Count);
+            Assert.Equal(Math.PI / 4, h.elements[1].BrgOrigin, 6);
+            // The same parser again, on a profile with no plan geometry.
+            parser.LoadLandXmlFile(landXml("profile.xml", "name=\"B\" staStart=\"0\"", "", "<PVI>0 10</PVI><PVI>100 12</PVI>"));
+            Assert.Equal(1, parser.GetNrgAlignmentCount);
+            Assert.Empty(parser.GetNrgAlignment(0).horizontal.elements);
+            Assert.Equal(2, parser.GetNrgAlignment(0).vertical.elements.Count);
+            // staStart, which an alignment must have, missing.
+            parser.LoadLandXmlFile(landXml("nostart.xml", "name=\"C\"", line));
+            Assert.Equal(0, parser.GetNrgAlignmentCount);
+        }
+
+        [Fact]
+        public void LandXmlKeepsTheElementAfterAnIrregularLineAndTurnsASagCurveUp()
+        {
+            var parser = new LandXmlParser();
+            parser.LoadLandXmlFile(landXml("road.xml", "name=\"A\" staStart=\"0\"",
+                "<CoordGeom><IrregularLine><Start>0 0</Start><End>100 0</End><PntList2D>0 0 50 0 100 0</PntList2D></IrregularLine>" +
+                "<Line length=\"100\"><Start>100 0</Start><End>200 0</End></Line></CoordGeom>",
+                "<PVI>0 12</PVI><CircCurve length=\"100\" radius=\"5000\">200 10</CircCurve><PVI>400 12</PVI>"));
+            var a = parser.GetNrgAlignment(0);
+            Assert.Equal(3, a.horizontal.elements.Count);
+            Assert.Equal(200, a.horizontal.elements[2].North);
+            // -1% in, +1% out: the curve ends as high as it starts.
+            Assert.Equal(5000, a.vertical.elements[1].Radius);
+            Assert.Equal(10.5, a.vertical.elements[1].Level, 3);
+            Assert.Equal(10.5, a.vertical.elements[2].Level, 3);
+        }
+
+        [Fact]
+        public void LandXmlReadsPointDecimalsOnADecimalCommaDevice()
+        {
+            var parser = new LandXmlParser();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                parser.LoadLandXmlFile(landXml("de.xml", "name=\"A\" staStart=\"0.5\"",
+                    "<CoordGeom><Line length=\"100.5\"><Start>0.5 0</Start><End>101 0</End></Line></CoordGeom>", "<PVI>0.5 10.25</PVI><PVI>101 12.5</PVI>"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            var a = parser.GetNrgAlignment(0);
+            Assert.Equal(new[] { 0.5, 101 }, a.horizontal.elements.Select(e => e.Chainage));
+            Assert.Equal(new[] { 0.5, 101 }, a.horizontal.elements.Select(e => e.North));
+            Assert.Equal(new[] { 10.25, 12.5 }, a.vertical.elements.Select(e => e.Level));
+        }
+
         [Fact]
         public void TransformationsProjectAsTheOrdnanceSurveyExampleAndRoundTrip()
         {
@@ -182,6 +276,11 @@ namespace AlignmentViewer.Tests
                 Assert.Equal(53.135436, back.Key, 7);
                 Assert.Equal(-4.250162, back.Value, 7);
             }
+            // A shift of 10 km: the inverse adds it back before the scale.
+            site.siteShiftE = 10000;
+            var far = h.ENLFromLatLongAlt(53.135436, -4.250162, 0, 0, 0, 0, site);
+            Assert.Equal(53.135436, h.LatLongAltFromENL(far.Key, far.Value, 0, 0, 0, 0, site).Key, 7);
+            Assert.Equal(-4.250162, h.LatLongAltFromENL(far.Key, far.Value, 0, 0, 0, 0, site).Value, 7);
         }
     }
 }
