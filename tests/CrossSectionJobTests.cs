@@ -31,7 +31,7 @@ namespace AlignmentViewer.Tests
             var app = AppHarness.WithSampleProject();
             app.Gps(Lat, Lng);
             app.Tap("buttonLinesPick");
-            foreach (var file in new[] { "OGL.kml", "Proposed.kml" })
+            foreach (var file in levelShift == 0 ? new string[0] : new[] { "OGL.kml", "Proposed.kml" })
             {
                 var path = Path.Combine(app.Data, "NRG", "Sample Project", file);
                 File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), @",(\d+\.\d+)(?=[ <])",
